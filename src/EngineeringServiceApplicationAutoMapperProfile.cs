@@ -44,7 +44,6 @@ using Sylavex.EngineeringService.EarthRockDamCrestElevations;
 using Sylavex.EngineeringService.EarthRockDamCrestElevations.Dtos;
 using Sylavex.EngineeringService.ElasticFoundationBeams;
 using Sylavex.EngineeringService.ElasticFoundationBeams.Dtos;
-using Sylavex.EngineeringService.LoadDesignSLs;
 
 namespace Sylavex.EngineeringService;
 
@@ -75,6 +74,9 @@ public class EngineeringServiceApplicationAutoMapperProfile : Profile
         CreateMap<Sylavex.EngineeringService.StormDesignFloods.StormDesignFlood, Sylavex.EngineeringService.StormDesignFloods.Dtos.StormDesignFloodDto>().ReverseMap();
         CreateMap<Sylavex.EngineeringService.StormDesignFloods.Dtos.CreateUpdateStormDesignFloodDto, Sylavex.EngineeringService.StormDesignFloods.StormDesignFlood>();
         CreateMap<Sylavex.EngineeringService.StormDesignFloods.DesignStormResult, Sylavex.EngineeringService.StormDesignFloods.Dtos.DesignStormResultDto>().ReverseMap();
+        CreateMap<CreateUpdateDesignStormResultDto, DesignStormResult>();
+        CreateMap<StormDesignFloodDto, StormDesignFloodSelectDto>();
+        CreateMap<StormDesignFloodDto, StormDesignFloodTableDto>();
         // MapDoublePrecision(3) is chained before ReverseMap, so it is configured on the
         // record-to-DTO direction. Flood results are rounded to three places for output, but
         // values coming back through the reverse map are not.

@@ -119,14 +119,14 @@ namespace Sylavex.EngineeringService.Calculations
 
         public async Task<PagedResultDto<CalculationSelectDto>> GetListSelectAsync(GetInputDto input)
         {
-            var result = await base.GetListAsync(input).ConfigureAwait(false);
+            var result = await GetListAsync(input).ConfigureAwait(false);
             var itemDtos = ObjectMapper.Map<List<CalculationDto>, List<CalculationSelectDto>>(result.Items.ToList());
             return new PagedResultDto<CalculationSelectDto>(result.TotalCount, itemDtos);
         }
 
         public async Task<PagedResultDto<CalculationTableDto>> GetListTableAsync(GetInputDto input)
         {
-            var result = await base.GetListAsync(input).ConfigureAwait(false);
+            var result = await GetListAsync(input).ConfigureAwait(false);
             var itemDtos = ObjectMapper.Map<List<CalculationDto>, List<CalculationTableDto>>(result.Items.ToList());
             return new PagedResultDto<CalculationTableDto>(result.TotalCount, itemDtos);
         }

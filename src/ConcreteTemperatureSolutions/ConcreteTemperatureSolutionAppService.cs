@@ -2,7 +2,6 @@ using Sylavex.ClassLibrary;
 using Sylavex.EngineeringService.Calculations.Dtos;
 using Sylavex.EngineeringService.Commons;
 using Sylavex.EngineeringService.ConcreteTemperatureSolutions.Dtos;
-using Sylavex.EngineeringService.GuideLines.Dtos;
 using Sylavex.EngineeringService.Permissions;
 
 using System;

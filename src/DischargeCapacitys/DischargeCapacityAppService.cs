@@ -171,7 +171,7 @@ public class DischargeCapacityAppService : CrudAppService<
                     input.CalculationCurveZqID = calitem.Id;
                 }
                 //置ID
-                foreach (var zq in input.CurveZqList) zq.CalculationID = input.CalculationCurveZqID;
+                foreach (var zq in input.CurveZqList) { zq.CalculationID = input.CalculationCurveZqID; zq.Id = Guid.Empty; }
             }
             //新增
             await _curveZqRepository.InsertManyAsync(ObjectMapper.Map<List<CurveZqDto>, List<CurveZq>>(input.CurveZqList));

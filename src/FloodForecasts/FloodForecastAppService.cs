@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Authorization;
 using Sylavex.ClassLibrary;
-using Sylavex.CommonService.Domain.Shared.DataPreparations;
 using Sylavex.EngineeringService.CurveZavs;
 using Sylavex.EngineeringService.CurveZavs.Dtos;
 using Sylavex.EngineeringService.Commons;
@@ -224,6 +223,7 @@ public class FloodForecastAppService : CrudAppService<
         // forecast row, and anything else loads and overwrites the stored row.
         if (flagSaveas || input.Id == Guid.Empty)
         {
+            input.Id = Guid.Empty;
             var item = ObjectMapper.Map<FloodForecastDto, FloodForecast>(input);
             var saveitem = await _repository.InsertAsync(item, false);
             input.Id = saveitem.Id;

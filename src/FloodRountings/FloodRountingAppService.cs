@@ -199,7 +199,7 @@ public class FloodRountingAppService : CrudAppService<
             await _curveZavRepository.InsertManyAsync(ObjectMapper.Map<List<CurveZavDto>, List<CurveZav>>(input.FrZvList));
         }
         // 添加 FrZqList 关联Calcullation,调用的保存基础数据的服务接口，无返回值。
-        if (input.FrZqList != null && input.FrZqList[0].CalculationID != Guid.Empty)
+        if (input.FrZqList != null && input.FrZqList[0].CalculationID == Guid.Empty)
         {
             if (input.CalculationCurveZqID == Guid.Empty || input.CalculationCurveZqID == null)
             {
@@ -214,7 +214,7 @@ public class FloodRountingAppService : CrudAppService<
             await _curveZqRepository.InsertManyAsync(ObjectMapper.Map<List<CurveZqDto>, List<CurveZq>>(input.FrZqList));
         }
         // 添加 FrHgList 关联Calcullation,调用的保存基础数据的服务接口，无返回值。
-        if (input.FrHgList != null && input.FrHgList[0].CalculationID != Guid.Empty)
+        if (input.FrHgList != null && input.FrHgList[0].CalculationID == Guid.Empty)
         {
             if (input.CalculationFloodRountingHydrographID == Guid.Empty || input.CalculationFloodRountingHydrographID == null)
             {

@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Sylavex.ClassLibrary;
 using Sylavex.EngineeringService;
-using Sylavex.EngineeringService.Domain;
 using Sylavex.EngineeringService.PenstockDesigns.Dtos;
 using Sylavex.EngineeringService.PenstockDesigns;
 using Sylavex.EngineeringService.Permissions;

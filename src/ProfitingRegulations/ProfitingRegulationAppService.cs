@@ -156,7 +156,7 @@ public class ProfitingRegulationAppService(ICommonAppService commonAppService, I
                 }
 
                 foreach (var prr in input.PrrList)
-                    prr.CalculationID = input.CalculationProfitingRegulationResultID;
+                { prr.CalculationID = input.CalculationProfitingRegulationResultID; prr.Id = System.Guid.Empty; }
             }
 
             await _profitingRegulationResultRepository.InsertManyAsync(ObjectMapper.Map<List<ProfitingRegulationResultDto>, List<ProfitingRegulationResult>>(input.PrrList)).ConfigureAwait(false);

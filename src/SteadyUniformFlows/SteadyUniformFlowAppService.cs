@@ -5,7 +5,6 @@ using Sylavex.EngineeringService.Calculations;
 using Sylavex.EngineeringService.Calculations.Dtos;
 using Sylavex.EngineeringService.Commons;
 using Sylavex.EngineeringService.SteadyUniformFlows.Dtos;
-using Sylavex.EngineeringService.SteadyUniformFlows.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using Sylavex.EngineeringService.Applications;
 using Sylavex.EngineeringService.Calculations.Dtos;
 using Sylavex.EngineeringService.Commons;
 using Sylavex.EngineeringService.StormDesignFloods.Dtos;

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Mvc;
 using Sylavex.ClassLibrary;
 using Sylavex.EngineeringService.Calculations.Dtos;
 using Sylavex.EngineeringService.Commons;
-using Sylavex.EngineeringService.CouplingConditions;
 using Sylavex.EngineeringService.WaterSurfaceProfiles.Dtos;
 using System;
 using System.Collections.Generic;

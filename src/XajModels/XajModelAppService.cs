@@ -237,10 +237,9 @@ namespace Sylavex.EngineeringService.XajModels
         /// <returns></returns>
         public async Task<XajModelDto> CalById(Guid id)
         {
-            // This uses the base CRUD read, not the override above, so the model is computed from
-            // whatever the stored entity and its mapping provide, without loading rainfall,
-            // evaporation or weights.
-            var dto = await base.GetAsync(id).ConfigureAwait(false);
+            // This reads through the override above, which loads the parameters, rainfall,
+            // evaporation and weights that the computation needs.
+            var dto = await GetAsync(id).ConfigureAwait(false);
             var model = ObjectMapper.Map<XajModelDto, XajModel>(dto);
             model.Calculate();
             dto = ObjectMapper.Map<XajModel, XajModelDto>(model);

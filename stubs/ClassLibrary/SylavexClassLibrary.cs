@@ -36,7 +36,7 @@ namespace Sylavex.ClassLibrary
         {
             var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
                 .First(t => t.Name == modelName + "Dto" && (t.Namespace ?? "").StartsWith("Sylavex." + service));
-            return JsonSerializer.Serialize(Import(file, type.GetTypeInfo(), flagHeader), type.MakeArrayType());
+            return JsonSerializer.Serialize(Import(file, type.GetTypeInfo(), flagHeader));
         }
 
         private static List<object> Import(IFormFile file, TypeInfo type, bool flagHeader)

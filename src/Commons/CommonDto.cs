@@ -1,0 +1,7 @@
+namespace Sylavex.EngineeringService.Commons
+{
+    public class CommonDto
+    {
+        public int Value { get; set; }
+    }
+}

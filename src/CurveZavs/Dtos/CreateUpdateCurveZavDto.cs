@@ -1,0 +1,17 @@
+using System;
+
+namespace Sylavex.EngineeringService.CurveZavs.Dtos
+{
+    public class CreateUpdateCurveZavDto
+    {
+        public Guid? CalculationID { get; set; }
+        /// <summary>
+        /// 水位 m
+        /// </summary>
+        public double Z { get; set; }
+        /// <summary>
+        /// 库容 万m³
+        /// </summary>
+        public double V { get; set; }
+    }
+}

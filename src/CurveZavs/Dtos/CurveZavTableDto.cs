@@ -1,0 +1,18 @@
+using System;
+using Volo.Abp.Application.Dtos;
+
+namespace Sylavex.EngineeringService.CurveZavs.Dtos
+{
+    public class CurveZavTableDto : EntityDto<Guid>
+    {
+        public Guid? CalculationID { get; set; }
+        /// <summary>
+        /// 水位 m
+        /// </summary>
+        public double Z { get; set; }
+        /// <summary>
+        /// 库容 万m³
+        /// </summary>
+        public double V { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Sylavex.EngineeringService.DischargeCapacitys.Dtos;
+
+public class CreateUpdateDischargeCapacityDto
+{
+    public Guid? CalculationID { get; set; }
+    public Guid? CalculationCurveZqID { get; set; }
+    public double CrestElevation { get; set; }
+    public int HoleNum { get; set; }
+    public double HoleWidth { get; set; }
+    public double DischargeCoefficient { get; set; }
+    public double ContractionCoefficient { get; set; }
+    public double SubmergenceCoefficient { get; set; }
+    public double ZMax { get; set; }
+    public double ZStep { get; set; }
+}

@@ -1,0 +1,18 @@
+using System;
+using Volo.Abp.Application.Dtos;
+
+namespace Sylavex.EngineeringService.DischargeCapacitys.Dtos
+{
+    public class CurveZqTableDto : EntityDto<Guid>
+    {
+        public Guid? CalculationID { get; set; }
+        /// <summary>
+        /// 水位 m
+        /// </summary>
+        public double Z { get; set; }
+        /// <summary>
+        /// 流量 m³/s
+        /// </summary>
+        public double Q { get; set; }
+    }
+}

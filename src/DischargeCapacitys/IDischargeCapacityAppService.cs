@@ -1,0 +1,8 @@
+using Volo.Abp.Application.Services;
+
+namespace Sylavex.EngineeringService.DischargeCapacitys
+{
+    public interface IDischargeCapacityAppService : IApplicationService
+    {
+    }
+}

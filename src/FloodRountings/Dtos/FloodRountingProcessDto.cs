@@ -1,0 +1,12 @@
+using System;
+
+namespace Sylavex.EngineeringService.FloodRountings.Dtos;
+
+public class FloodRountingProcessDto
+{
+    public DateTime Rksj { get; set; }
+    public double Inflow { get; set; }
+    public double Outflow { get; set; }
+    public double WaterLevel { get; set; }
+    public double Storage { get; set; }
+}

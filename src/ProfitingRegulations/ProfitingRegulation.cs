@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Sylavex.EngineeringService.CurveZavs;
+using Volo.Abp.Domain.Entities;
+
+namespace Sylavex.EngineeringService.ProfitingRegulations;
+
+/// <summary>
+/// 径流年调节: period-by-period water balance between the dead and the normal level.
+/// </summary>
+public class ProfitingRegulation : FullAuditedAggregateRoot<Guid>
+{
+    public Guid? CalculationID { get; set; }
+    public Guid? CalculationProfitingRegulationResultID { get; set; }
+    public Guid? CalculationCurveZavID { get; set; }
+    public double NormalLevel { get; set; }
+    public double DeadLevel { get; set; }
+    public double StartLevel { get; set; }
+    /// <summary>兴利库容 V(normal) − V(dead), 10⁴ m³</summary>
+    public double UsableStorage { get; set; }
+    /// <summary>总弃水量, 10⁴ m³</summary>
+    public double TotalSpill { get; set; }
+    /// <summary>保证率, % of periods without shortage</summary>
+    public double GuaranteeRate { get; set; }
+    public List<ProfitingRegulationResult> PrrList { get; set; }
+    public List<CurveZav> ZavList { get; set; }
+
+    public void PrSub()
+    {
+        var zv = (ZavList ?? new List<CurveZav>()).OrderBy(x => x.Z).Select(x => (x.Z, x.V)).ToList();
+        var vz = zv.Select(p => (p.V, p.Z)).OrderBy(p => p.V).ToList();
+        var vNormal = Interpolate(zv, NormalLevel);
+        var vDead = Interpolate(zv, DeadLevel);
+        UsableStorage = vNormal - vDead;
+        TotalSpill = 0;
+        GuaranteeRate = 0;
+        if (PrrList == null || PrrList.Count == 0) return;
+        PrrList = PrrList.OrderBy(x => x.Sksd).ToList();
+        var v = Interpolate(zv, StartLevel);
+        foreach (var r in PrrList)
+        {
+            // new rows are filed under the scheme's result id, or Guid.Empty (a new one) on saving
+            r.CalculationID ??= CalculationProfitingRegulationResultID ?? Guid.Empty;
+            var seconds = r.Days * 86400.0;
+            r.StorageStart = v;
+            v += (r.Inflow - r.Demand) * seconds / 1e4;
+            r.Spill = 0;
+            r.Shortage = 0;
+            if (v > vNormal)
+            {
+                TotalSpill += v - vNormal;
+                r.Spill = (v - vNormal) * 1e4 / seconds;
+                v = vNormal;
+            }
+            else if (v < vDead)
+            {
+                r.Shortage = (vDead - v) * 1e4 / seconds;
+                v = vDead;
+            }
+            r.Supply = r.Demand - r.Shortage;
+            r.StorageEnd = v;
+            r.WaterLevelEnd = Interpolate(vz, v);
+        }
+        GuaranteeRate = 100.0 * PrrList.Count(x => x.Shortage == 0) / PrrList.Count;
+    }
+
+    /// <summary>
+    /// Linear between the bracketing points (sorted by x), the end values beyond the ends.
+    /// </summary>
+    private static double Interpolate(List<(double X, double Y)> points, double x)
+    {
+        if (points.Count == 0) return 0;
+        if (x <= points[0].X) return points[0].Y;
+        for (var i = 1; i < points.Count; i++)
+        {
+            if (x <= points[i].X)
+            {
+                var (x1, y1) = points[i - 1];
+                var (x2, y2) = points[i];
+                return x2 == x1 ? y2 : y1 + (x - x1) * (y2 - y1) / (x2 - x1);
+            }
+        }
+        return points[^1].Y;
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Sylavex.EngineeringService.XajModels.Dtos
+{
+    public class CreateUpdateXajEvaporateDto
+    {
+        public Guid? CalculationID { get; set; }
+        public string WaterObjectCode { get; set; }
+        public double Dt { get; set; }
+        public double EM { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using Volo.Abp.Application.Dtos;
+
+namespace Sylavex.EngineeringService.XajModels.Dtos
+{
+    public class XajBasinPAndEDto : EntityDto<Guid>
+    {
+        public Guid? CalculationID { get; set; }
+        public bool FlagRainfall { get; set; }
+        public string BasinName { get; set; }
+        public string PeWaterObjectCode { get; set; }
+        public string RsWaterObjectCode { get; set; }
+        public double Rate { get; set; }
+    }
+}
