@@ -40,8 +40,6 @@ public class ProfitingRegulation : FullAuditedAggregateRoot<Guid>
         var v = Interpolate(zv, StartLevel);
         foreach (var r in PrrList)
         {
-            // new rows are filed under the scheme's result id, or Guid.Empty (a new one) on saving
-            r.CalculationID ??= CalculationProfitingRegulationResultID ?? Guid.Empty;
             var seconds = r.Days * 86400.0;
             r.StorageStart = v;
             v += (r.Inflow - r.Demand) * seconds / 1e4;

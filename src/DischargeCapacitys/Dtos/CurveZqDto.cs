@@ -5,7 +5,10 @@ namespace Sylavex.EngineeringService.DischargeCapacitys.Dtos
 {
     public class CurveZqDto : EntityDto<Guid>
     {
-        public Guid? CalculationID { get; set; }
+        /// <summary>
+        /// Guid.Empty until saved: a scheme's save stores a list whose first row has none yet
+        /// </summary>
+        public Guid? CalculationID { get; set; } = Guid.Empty;
         /// <summary>
         /// 水位 m
         /// </summary>

@@ -5,7 +5,8 @@ namespace Sylavex.EngineeringService.ProfitingRegulations.Dtos;
 
 public class ProfitingRegulationResultDto : EntityDto<Guid>
 {
-    public Guid? CalculationID { get; set; }
+    /// <summary>Guid.Empty until saved: the service saves a list whose first row has none yet</summary>
+    public Guid? CalculationID { get; set; } = Guid.Empty;
     public int Sksd { get; set; }
     public int Days { get; set; }
     public double Inflow { get; set; }
