@@ -1,3 +1,4 @@
+using Sylavex.EngineeringService.Commons;
 using Sylavex.EngineeringService.CurveZavs;
 using Sylavex.EngineeringService.DischargeCapacitys;
 using Sylavex.EngineeringService.StormDesignFloods;
@@ -66,7 +67,7 @@ public class FloodRounting : FullAuditedAggregateRoot<Guid>
     {
         var zv = Curve(FrZvList.Select(x => (x.Z, x.V)));
         var p = FrProcessList.OrderBy(x => x.Rksj).ToList();
-        var v = p.Select(x => Interp(zv, x.WaterLevel)).ToArray();
+        var v = p.Select(x => CurveInterpolation.Linear(zv, x.WaterLevel)).ToArray();
         return p.Select((x, i) => new FloodRountingDataArray
         {
             Rksj = x.Rksj, Outflow = x.Outflow, WaterLevel = x.WaterLevel, Storage = v[i],
@@ -83,7 +84,7 @@ public class FloodRounting : FullAuditedAggregateRoot<Guid>
         var r = new (double Z, double V, double O)[t.Length];
         if (t.Length == 0)
             return r;
-        r[0] = (StartLevel, Interp(zv, StartLevel), Interp(zq, StartLevel));
+        r[0] = (StartLevel, CurveInterpolation.Linear(zv, StartLevel), CurveInterpolation.Linear(zq, StartLevel));
         for (var i = 1; i < t.Length; i++)
         {
             var dt = t[i] - t[i - 1];
@@ -92,24 +93,14 @@ public class FloodRounting : FullAuditedAggregateRoot<Guid>
             while (hi - lo > 1e-7)
             {
                 var mid = (lo + hi) / 2;
-                var excess = (Interp(zv, mid) - p.V) * 1e4 - ((inflow[i - 1] + inflow[i]) / 2 - (p.O + Interp(zq, mid)) / 2) * dt;
+                var excess = (CurveInterpolation.Linear(zv, mid) - p.V) * 1e4 - ((inflow[i - 1] + inflow[i]) / 2 - (p.O + CurveInterpolation.Linear(zq, mid)) / 2) * dt;
                 if (excess > 0) hi = mid; else lo = mid;
             }
             var z = (lo + hi) / 2;
-            r[i] = (z, Interp(zv, z), Interp(zq, z));
+            r[i] = (z, CurveInterpolation.Linear(zv, z), CurveInterpolation.Linear(zq, z));
         }
         return r;
     }
 
     private static (double X, double Y)[] Curve(IEnumerable<(double, double)> points) => points.OrderBy(x => x.Item1).Select(x => (x.Item1, x.Item2)).ToArray();
-
-    // linear between the bracketing points, end values beyond the ends
-    private static double Interp((double X, double Y)[] c, double x)
-    {
-        if (x <= c[0].X) return c[0].Y;
-        if (x >= c[^1].X) return c[^1].Y;
-        var i = 1;
-        while (c[i].X < x) i++;
-        return c[i - 1].Y + (c[i].Y - c[i - 1].Y) * (x - c[i - 1].X) / (c[i].X - c[i - 1].X);
-    }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Sylavex.EngineeringService.Commons;
 using Sylavex.EngineeringService.CurveZavs;
 using Volo.Abp.Domain.Entities;
 
@@ -30,14 +31,14 @@ public class ProfitingRegulation : FullAuditedAggregateRoot<Guid>
     {
         var zv = (ZavList ?? new List<CurveZav>()).OrderBy(x => x.Z).Select(x => (x.Z, x.V)).ToList();
         var vz = zv.Select(p => (p.V, p.Z)).OrderBy(p => p.V).ToList();
-        var vNormal = Interpolate(zv, NormalLevel);
-        var vDead = Interpolate(zv, DeadLevel);
+        var vNormal = CurveInterpolation.Linear(zv, NormalLevel);
+        var vDead = CurveInterpolation.Linear(zv, DeadLevel);
         UsableStorage = vNormal - vDead;
         TotalSpill = 0;
         GuaranteeRate = 0;
         if (PrrList == null || PrrList.Count == 0) return;
         PrrList = PrrList.OrderBy(x => x.Sksd).ToList();
-        var v = Interpolate(zv, StartLevel);
+        var v = CurveInterpolation.Linear(zv, StartLevel);
         foreach (var r in PrrList)
         {
             var seconds = r.Days * 86400.0;
@@ -58,27 +59,8 @@ public class ProfitingRegulation : FullAuditedAggregateRoot<Guid>
             }
             r.Supply = r.Demand - r.Shortage;
             r.StorageEnd = v;
-            r.WaterLevelEnd = Interpolate(vz, v);
+            r.WaterLevelEnd = CurveInterpolation.Linear(vz, v);
         }
         GuaranteeRate = 100.0 * PrrList.Count(x => x.Shortage == 0) / PrrList.Count;
-    }
-
-    /// <summary>
-    /// Linear between the bracketing points (sorted by x), the end values beyond the ends.
-    /// </summary>
-    private static double Interpolate(List<(double X, double Y)> points, double x)
-    {
-        if (points.Count == 0) return 0;
-        if (x <= points[0].X) return points[0].Y;
-        for (var i = 1; i < points.Count; i++)
-        {
-            if (x <= points[i].X)
-            {
-                var (x1, y1) = points[i - 1];
-                var (x2, y2) = points[i];
-                return x2 == x1 ? y2 : y1 + (x - x1) * (y2 - y1) / (x2 - x1);
-            }
-        }
-        return points[^1].Y;
     }
 }
