@@ -36,7 +36,6 @@ namespace Volo.Abp.Users
 {
     public interface ICurrentUser
     {
-        bool IsAuthenticated { get; }
         Guid? Id { get; }
         string Email { get; }
     }
@@ -44,7 +43,6 @@ namespace Volo.Abp.Users
     public class CurrentUser(ICurrentPrincipalAccessor principalAccessor) : ICurrentUser, ITransientDependency
     {
         private ClaimsPrincipal Principal => principalAccessor.Principal;
-        public bool IsAuthenticated => Id.HasValue;
         public Guid? Id => Guid.TryParse(Principal?.FindFirst(ClaimTypes.NameIdentifier)?.Value, out var id) ? id : null;
         public string Email => Principal?.FindFirst(ClaimTypes.Email)?.Value;
     }
