@@ -16,14 +16,18 @@ namespace Volo.Abp.Data
         public IDisposable Disable<TFilter>() where TFilter : class
         {
             _disabled[typeof(TFilter)] = _disabled.GetValueOrDefault(typeof(TFilter)) + 1;
-            return new Restore(() => _disabled[typeof(TFilter)]--);
+            return new DisposeAction(() => _disabled[typeof(TFilter)]--);
         }
 
         public bool IsEnabled<TFilter>() where TFilter : class => _disabled.GetValueOrDefault(typeof(TFilter)) == 0;
+    }
+}
 
-        private sealed class Restore(Action action) : IDisposable
-        {
-            public void Dispose() => action();
-        }
+namespace Volo.Abp
+{
+    /// <summary>Runs an action when disposed: the end of a using block that changed a scoped setting.</summary>
+    internal sealed class DisposeAction(Action action) : IDisposable
+    {
+        public void Dispose() => action();
     }
 }

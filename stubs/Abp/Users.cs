@@ -22,12 +22,7 @@ namespace Volo.Abp.Security.Claims
         {
             var parent = _changed.Value;
             _changed.Value = principal;
-            return new Restore(() => _changed.Value = parent);
-        }
-
-        private sealed class Restore(Action action) : IDisposable
-        {
-            public void Dispose() => action();
+            return new DisposeAction(() => _changed.Value = parent);
         }
     }
 }
