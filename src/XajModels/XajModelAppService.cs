@@ -451,9 +451,18 @@ namespace Sylavex.EngineeringService.XajModels
                     caldto.CalculationType = nameof(XajParameter);
                     var calitem = await _commonAppService.SaveCalculation(caldto).ConfigureAwait(false);
                     input.CalculationXajParameterID = calitem.Id;
+                    input.Parameter.Id = Guid.Empty;
                 }
                 input.Parameter.CalculationID = input.CalculationXajParameterID;
-                await _xajParameterRepository.InsertAsync(ObjectMapper.Map<XajParameterDto, XajParameter>(input.Parameter)).ConfigureAwait(false);
+                if (input.Parameter.Id == Guid.Empty)
+                {
+                    await _xajParameterRepository.InsertAsync(ObjectMapper.Map<XajParameterDto, XajParameter>(input.Parameter)).ConfigureAwait(false);
+                }
+                else
+                {
+                    var parameter = await _xajParameterRepository.GetAsync(x => x.Id == input.Parameter.Id).ConfigureAwait(false);
+                    await _xajParameterRepository.UpdateAsync(ObjectMapper.Map(input.Parameter, parameter)).ConfigureAwait(false);
+                }
             }
             //处理Rainfall
             if (input.RainfallLists != null && input.RainfallLists[0][0].CalculationID != null && input.RainfallLists[0][0].CalculationID != Guid.Empty)

@@ -89,6 +89,25 @@ public class XajModelTests(AppFixture app)
     }
 
     [Fact]
+    public async Task An_opened_scheme_saves_its_edited_parameters_in_place_and_saves_as_a_copy_of_its_own()
+    {
+        var saved = await Xaj(async s => await s.SaveModelDtoAsync(Scheme(await s.InitAsync())));
+        var opened = await Xaj(s => s.GetAsync(saved.Id));
+        opened.Parameter.WM = 180;
+        var again = await Xaj(s => s.SaveModelDtoAsync(opened));
+        Assert.Equal((saved.Id, saved.CalculationID), (again.Id, again.CalculationID));
+        var reloaded = await Xaj(s => s.GetAsync(saved.Id));
+        Assert.Equal(180, reloaded.Parameter.WM);
+        Assert.NotEqual(opened.Q, reloaded.Q); // computed with WM 180, not the stored 130
+
+        reloaded.Parameter.WM = 200;
+        var copy = await Xaj(s => s.SaveModelDtoAsync(reloaded, true));
+        Assert.NotEqual(saved.Id, copy.Id);
+        Assert.Equal(200, (await Xaj(s => s.GetAsync(copy.Id))).Parameter.WM);
+        Assert.Equal(180, (await Xaj(s => s.GetAsync(saved.Id))).Parameter.WM);
+    }
+
+    [Fact]
     public async Task DeleteR_removes_5001_rainfall_rows_a_call_soft_deleted_ones_included()
     {
         Task<int> DeleteR() => app.Run<XajModelAppService, int>(s => s.DeleteR());
