@@ -22,12 +22,3 @@ namespace Volo.Abp.Data
         public bool IsEnabled<TFilter>() where TFilter : class => _disabled.GetValueOrDefault(typeof(TFilter)) == 0;
     }
 }
-
-namespace Volo.Abp
-{
-    /// <summary>Runs an action when disposed: the end of a using block that changed a scoped setting.</summary>
-    internal sealed class DisposeAction(Action action) : IDisposable
-    {
-        public void Dispose() => action();
-    }
-}
