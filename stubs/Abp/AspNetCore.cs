@@ -41,6 +41,7 @@ namespace Volo.Abp.AspNetCore.Mvc
                 {
                     options.Conventions.Add(new AppServiceConvention());
                     options.Filters.Add<AbpExceptionAndUnitOfWorkFilter>();
+                    options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true;
                 })
                 .AddApplicationPart(assembly)
                 .ConfigureApplicationPartManager(m => m.FeatureProviders.Add(new AppServiceControllerFeatureProvider()));
@@ -124,11 +125,16 @@ namespace Volo.Abp.AspNetCore.Mvc
         private static string KebabCase(string name) => Regex.Replace(name, "(?<=[a-z0-9])([A-Z])", "-$1").ToLowerInvariant();
     }
 
-    /// <summary>Saves what is still tracked at the end of a successful call; maps a missing entity to 404 and a refused permission to 401/403.</summary>
+    /// <summary>Refuses a value that does not bind with 400; saves what is still tracked at the end of a successful call; maps a missing entity to 404 and a refused permission to 401/403.</summary>
     public class AbpExceptionAndUnitOfWorkFilter : IAsyncActionFilter
     {
         public async Task OnActionExecutionAsync(ActionExecutingContext context, ActionExecutionDelegate next)
         {
+            if (!context.ModelState.IsValid)
+            {
+                context.Result = new BadRequestObjectResult(new { error = new { message = "Your request is not valid!", validationErrors = new SerializableError(context.ModelState) } });
+                return;
+            }
             var executed = await next();
             if (executed.Exception == null)
             {
