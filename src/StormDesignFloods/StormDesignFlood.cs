@@ -64,6 +64,10 @@ namespace Sylavex.EngineeringService.StormDesignFloods
         /// </summary>
         public List<StormFloodRountingGraph> ForecastSub()
         {
+            if (TimeStep <= 0)
+            {
+                throw new ArgumentException("参数时段 TimeStep 的值必须大于 0", "TimeStep");
+            }
             var dh = TimeStep / 60;
             var rain = RainfallList != null && RainfallList.Count > 0 ? RainfallList.Select(x => x.Rainfall).ToArray() : DesignStorm();
             var gamma = new Gamma(NashN, 1 / NashK);

@@ -48,7 +48,7 @@ public class StormDesignFloodTests(AppFixture app)
     }
 
     [Fact]
-    public void ForecastCal_from_design_storm_and_posted_rain()
+    public void ForecastCal_from_design_storm_and_posted_rain_and_refuses_a_zero_step()
     {
         // Western region, 100 years: depth(t) = 3487.962/(t + 16.257)^0.537/167·t mm (t in min)
         static double D(double t) => 3487.962 / Math.Pow(t + 16.257, 0.537) / 167 * t;
@@ -67,6 +67,9 @@ public class StormDesignFloodTests(AppFixture app)
         Assert.Equal(8, g.Count); // 2 + 7 − 1
         Assert.Equal(5.8720, g[0].InflowCal, 0.001); // 0.8·10 mm·u0·10/3.6, u0 = S(1) = 1 − 2/e = 0.264241
         Assert.Equal(0.8 * 40 * 1e4 * 0.992705, g.Sum(x => x.InflowCal) * 3600, 1.0);
+
+        dto.TimeStep = 0; // a step left out is refused, not looped on
+        Assert.Equal("TimeStep", Assert.Throws<ArgumentException>(() => Forecast(dto)).ParamName);
     }
 
     [Fact]
