@@ -25,8 +25,7 @@ namespace Sylavex.EngineeringService.SideChannelSurfaces
 
         private double Area(double h) => SteadyUniformFlow.Area(BottomWidth, SideSlope, h);
 
-        private double Friction(double v, double h)
-            => Roughness * Roughness * v * v / Math.Pow(Area(h) / SteadyUniformFlow.Perimeter(BottomWidth, SideSlope, h), 4.0 / 3);
+        private double Friction(double v, double h) => SteadyUniformFlow.FrictionSlope(BottomWidth, SideSlope, Roughness, v, h);
 
         public void ScsSub()
         {

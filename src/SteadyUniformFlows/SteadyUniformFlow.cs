@@ -32,6 +32,10 @@ namespace Sylavex.EngineeringService.SteadyUniformFlows
             return a * Math.Pow(a / Perimeter(b, m, h), 2.0 / 3) * Math.Sqrt(i) / n;
         }
 
+        /// <summary>Manning friction slope n²v²/R^(4/3) at depth h.</summary>
+        public static double FrictionSlope(double b, double m, double n, double v, double h)
+            => n * n * v * v / Math.Pow(Area(b, m, h) / Perimeter(b, m, h), 4.0 / 3);
+
         /// <summary>Root of an increasing f above lo by bisection, the bracket grown upward first.</summary>
         public static double Bisect(Func<double, double> f, double lo = 0)
         {

@@ -30,12 +30,7 @@ namespace Sylavex.EngineeringService.WaterSurfaceProfiles
             => rows.LastOrDefault(x => mileage(x) <= m + 1e-9) ?? rows[0];
 
         private static double Friction(RiverSectionDesign s, double q, double h)
-        {
-            var a = SteadyUniformFlow.Area(s.BottomWidth, s.SideSlope, h);
-            var r = a / SteadyUniformFlow.Perimeter(s.BottomWidth, s.SideSlope, h);
-            var v = q / a;
-            return s.Roughness * s.Roughness * v * v / Math.Pow(r, 4.0 / 3);
-        }
+            => SteadyUniformFlow.FrictionSlope(s.BottomWidth, s.SideSlope, s.Roughness, q / SteadyUniformFlow.Area(s.BottomWidth, s.SideSlope, h), h);
 
         private static WaterSurfaceCurveDataArray Point(LongitudinalProfileDesign p, RiverSectionDesign s, double q, double h)
         {
