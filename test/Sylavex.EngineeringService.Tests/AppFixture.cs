@@ -5,6 +5,8 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Sylavex.EngineeringService.Projects;
+using Volo.Abp.Authorization;
+using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Identity;
 using Volo.Abp.Security.Claims;
 using Volo.Abp.Uow;
@@ -55,6 +57,14 @@ public class AppFixture : IAsyncLifetime
             await services.GetRequiredService<UnitOfWork>().CompleteAsync();
             return result;
         }
+    }
+
+    /// <summary>Asserts that a signed-in user who holds no permission is refused the call.</summary>
+    public async Task Refused<TService>(Func<TService, Task> call)
+    {
+        const string email = "plain@test.local";
+        await Run<IRepository<IdentityUser, Guid>, bool>(async r => (await r.FirstOrDefaultAsync(x => x.Email == email) ?? await r.InsertAsync(new IdentityUser { UserName = "plain", Email = email })) != null);
+        await Assert.ThrowsAsync<AbpAuthorizationException>(() => Run<TService, bool>(async s => { await call(s); return true; }, email));
     }
 
     public T Call<TService, T>(Func<TService, T> call, string email = AdminEmail)
