@@ -21,18 +21,21 @@ namespace Sylavex.EngineeringService
                     property.PropertyType == typeof(double?))
                 {
                     // The source property is found by name through reflection on each map, so the
-                    // source must expose it.
+                    // source must expose it; a null double? stays null.
                     mappingExpression.ForMember(property.Name, opt =>
                     {
-                        ((IProjectionMemberConfiguration<TSource, TDestination, object>)opt).MapFrom<double>(
-                            src => Math.Round(
-                                (double)src.GetType().GetProperty(property.Name).GetValue(src),
+                        ((IProjectionMemberConfiguration<TSource, TDestination, object>)opt).MapFrom<double?>(
+                            src => Round(
+                                (double?)src.GetType().GetProperty(property.Name).GetValue(src),
                                 decimalPlaces));
                     });
                 }
             }
             return mappingExpression;
         }
+
+        private static double? Round(double? value, int decimalPlaces)
+            => value == null ? null : Math.Round(value.Value, decimalPlaces);
     }
 
 }

@@ -91,6 +91,7 @@ namespace Sylavex.EngineeringService.Calculations
 
         public override async Task<PagedResultDto<CalculationDto>> GetListAsync(GetInputDto input)
         {
+            await CheckGetListPolicyAsync();
             var query = await _repository.GetQueryableAsync().ConfigureAwait(false);
             query = await _commonAppService.FilterByCascadeIds(query, flagCascadeId).ConfigureAwait(false);
             query = FilterByInputFilter(query, input.Filter);
@@ -235,7 +236,7 @@ namespace Sylavex.EngineeringService.Calculations
 
         public async Task<CalculationDto> SaveCalculation(CalculationDto input)
         {
-            if(input.ProjectID == Guid.Empty || input.Id == Guid.Empty)
+            if(input.ProjectID == null || input.ProjectID == Guid.Empty)
             {
                 string ProjectNumber = "XM-2023-01";
                 var project =  (await _projectRepository.GetQueryableAsync().ConfigureAwait(false)).FirstOrDefault(x=>x.ProjectNumber == ProjectNumber);
@@ -244,11 +245,13 @@ namespace Sylavex.EngineeringService.Calculations
             }
             if (input.Id == Guid.Empty)
             {
+                await CheckCreatePolicyAsync();
                 var item = await _repository.InsertAsync(ObjectMapper.Map<CalculationDto, Calculation>(input)).ConfigureAwait(false);
                 input.Id = item.Id;
             }
             else
             {
+                await CheckUpdatePolicyAsync();
                 var query = await _repository.GetQueryableAsync().ConfigureAwait(false);
                 query = query.Where(x => x.Id == input.Id);
                 query = await _commonAppService.FilterByCascadeIds(query, flagCascadeId).ConfigureAwait(false);

@@ -150,7 +150,7 @@ namespace Sylavex.EngineeringService.Commons
         }
         public async Task<CalculationDto> SaveCalculation(CalculationDto input)
         {
-            if (input.ProjectID == Guid.Empty || input.Id == Guid.Empty)
+            if (input.ProjectID == null || input.ProjectID == Guid.Empty)
             {
                 string ProjectNumber = "XM-2023-01";
                 var project = (await _projectRepository.GetQueryableAsync().ConfigureAwait(false)).FirstOrDefault(x => x.ProjectNumber == ProjectNumber);
@@ -338,6 +338,7 @@ namespace Sylavex.EngineeringService.Commons
             Guid id = new Guid("3a0e9c40-0f2b-8fbe-531f-95f7bb15cd11");
             var projectQuery=await _projectRepository.GetQueryableAsync().ConfigureAwait(false);
             var project = projectQuery.FirstOrDefault(x => x.Id == id);
+            if (project == null) return false;
             var calList = (await _calculationRepository.GetQueryableAsync().ConfigureAwait(false))
                 .Where(x => x.ProjectID == project.Id).ToList();
             int iCount = 0;

@@ -51,11 +51,11 @@ namespace Sylavex.EngineeringService.Commons
             if (Array.IndexOf(rpLst, returnPeriod) == -1)
             {
                 int col = 0;
-                if (returnPeriod > 5) col = 5;
+                if (returnPeriod >= 10) col = 5;
                 // For a return period not in the table, the nine coefficients are looked up by row
-                // key 11..33 in nbaTable at column region+col, so Western with a period above 5
-                // reads column 15 and otherwise column 10; only periods 1..5 and above 5 are
-                // split.
+                // key 11..33 in nbaTable at column region+col, so Western with a period of 10 or
+                // more reads column 15 and otherwise column 10; the split at 10 years is the one
+                // the sign of the log term below uses.
                 double bNbaTable11 = SylavexClassLibrary.LinearInterPolation(nbaTable, 11, ((short)region + col));
                 double bNbaTable12 = SylavexClassLibrary.LinearInterPolation(nbaTable, 12, ((short)region + col));
                 double bNbaTable13 = SylavexClassLibrary.LinearInterPolation(nbaTable, 13, ((short)region + col));

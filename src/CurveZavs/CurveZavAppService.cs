@@ -52,6 +52,7 @@ namespace Sylavex.EngineeringService.CurveZavs
         }
         public async override Task<CurveZavDto> GetAsync(Guid id)
         {
+            await CheckGetPolicyAsync();
             var item = await _repository.FindAsync(id).ConfigureAwait(false);
             if (item == null) return null;
             var dto = ObjectMapper.Map<CurveZav, CurveZavDto>(item);
@@ -60,6 +61,7 @@ namespace Sylavex.EngineeringService.CurveZavs
 
         public async Task<CurveZavDto> SaveModelDtoAsync(CurveZavDto input, bool flagSaveas = false)
         {
+            await (flagSaveas || input.Id == Guid.Empty ? CheckCreatePolicyAsync() : CheckUpdatePolicyAsync());
             Calculation calculation = await _calculationRepository.FirstOrDefaultAsync(x => x.Id == input.CalculationID).ConfigureAwait(false);
             CalculationDto cal = new CalculationDto();
             if (calculation != null)    cal = ObjectMapper.Map<Calculation, CalculationDto>(calculation);
@@ -93,6 +95,7 @@ namespace Sylavex.EngineeringService.CurveZavs
         public async Task<PagedResultDto<CurveZavDto>> SaveModelListDtoAsync(List<CurveZavDto> input, Guid calculationID)
         {
             Calculation calculation = await _calculationRepository.FirstOrDefaultAsync(x => x.Id == calculationID).ConfigureAwait(false);
+            await (calculation == null ? CheckCreatePolicyAsync() : CheckUpdatePolicyAsync());
             CalculationDto cal = new CalculationDto();
             if (calculation != null) cal = ObjectMapper.Map<Calculation, CalculationDto>(calculation);
             cal.CalculationLabel = "水位库容关系";
@@ -127,9 +130,9 @@ namespace Sylavex.EngineeringService.CurveZavs
                     }
                     item = null;
                 }
-                if (delItems.Count() > 0) await _repository.DeleteManyAsync(delItems, false).ConfigureAwait(false);
-                if (addItems.Count() > 0) await _repository.InsertManyAsync(addItems, false).ConfigureAwait(false);
-                if (updateItems.Count() > 0) await _repository.UpdateManyAsync(updateItems, false).ConfigureAwait(false);
+                if (delItems.Count() > 0) await _repository.DeleteManyAsync(delItems, true).ConfigureAwait(false);
+                if (addItems.Count() > 0) await _repository.InsertManyAsync(addItems, true).ConfigureAwait(false);
+                if (updateItems.Count() > 0) await _repository.UpdateManyAsync(updateItems, true).ConfigureAwait(false);
             }
             var items = query.Where(x => x.CalculationID == calculationID).ToList();
             List<CurveZavDto> itemDtos = ObjectMapper.Map<List<CurveZav>, List<CurveZavDto>>(items);
@@ -139,6 +142,7 @@ namespace Sylavex.EngineeringService.CurveZavs
 
         public async Task<PagedResultDto<CurveZavDto>> PostCurveZavList(List<CreateUpdateCurveZavDto> input)
         {
+            await CheckCreatePolicyAsync();
             List<CurveZav> items = ObjectMapper.Map<List<CreateUpdateCurveZavDto>, List<CurveZav>>(input);
             if (items.Count() > 0)
             {
@@ -222,10 +226,12 @@ namespace Sylavex.EngineeringService.CurveZavs
         }
         public async Task<bool> DeleteStreamlineZav()
         {
+            await CheckDeletePolicyAsync();
             Guid id = new Guid("3a0e9c40-0f2b-8fbe-531f-95f7bb15cd11");
 
             var projQuery = await _projectRepository.GetQueryableAsync().ConfigureAwait(false);
             Project project = projQuery.Where(x => x.Id == id).FirstOrDefault();
+            if (project == null) return false;
 
             var calList = (await _calculationRepository.GetQueryableAsync().ConfigureAwait(false)).Where(x => x.ProjectID == project.Id).ToList();
             int sum = 0;
@@ -266,6 +272,7 @@ namespace Sylavex.EngineeringService.CurveZavs
         }
         public async Task<bool>DeleteHardZav()
         {
+            await CheckDeletePolicyAsync();
             using (DataFilter.Disable<ISoftDelete>())
             {
                 var query =( await _repository.GetDbSetAsync().ConfigureAwait(false)).Where(x=>x.IsDeleted==true);

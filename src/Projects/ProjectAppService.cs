@@ -79,6 +79,7 @@ public override async Task<ProjectDto> GetAsync(Guid id)
 
 public override async Task<PagedResultDto<ProjectDto>> GetListAsync(GetInputDto input)
 {
+    await CheckGetListPolicyAsync();
     var query = await _repository.GetQueryableAsync().ConfigureAwait(false);
     query = await _commonAppService.FilterByCascadeIds<Project>(query, flagCascadeId).ConfigureAwait(false);
     query = FilterByInputFilter(query, input.Filter);

@@ -12,6 +12,7 @@ using Sylavex.EngineeringService.Projects;
 using Sylavex.EngineeringService.Projects.Dtos;
 using Sylavex.EngineeringService.StormDesignFloods.Dtos;
 using Volo.Abp.Application.Dtos;
+using Volo.Abp.Authorization.Permissions;
 using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Identity;
@@ -107,6 +108,11 @@ public class CommonTests(AppFixture app)
         var saved = await app.Run<CalculationAppService, CalculationDto>(s => s.SaveCalculation(new CalculationDto { SchemeName = tag + "S" }));
         var defaultProject = await app.Run<CommonAppService, ProjectDto>(s => s.GetProject(null));
         Assert.Equal(("XM-2023-01", defaultProject.Id), (defaultProject.ProjectNumber, saved.ProjectID));
+        var ownProject = Guid.NewGuid(); // a new calculation keeps the project it names
+        Assert.Equal(ownProject, (await app.Run<CalculationAppService, CalculationDto>(s => s.SaveCalculation(new CalculationDto { SchemeName = tag + "O", ProjectID = ownProject }))).ProjectID);
+        await app.Refused<CalculationAppService>(s => s.SaveCalculation(new CalculationDto { SchemeName = tag + "R" }));
+        await app.Refused<CalculationAppService>(s => s.SaveCalculation(saved));
+        await app.Refused<CalculationAppService>(s => s.GetListSelectAsync(new GetInputDto()));
         await Assert.ThrowsAsync<EntityNotFoundException>(() => app.Run<CalculationAppService, CalculationDto>(s => s.SaveCalculation(new CalculationDto { Id = Guid.NewGuid(), ProjectID = saved.ProjectID })));
         await app.Run<CalculationAppService, bool>(async s => { await s.DeleteAsync(b.Id); return true; });
         Assert.Null(await app.Run<CalculationAppService, CalculationDto>(s => s.GetAsync(b.Id)));
@@ -120,6 +126,9 @@ public class CommonTests(AppFixture app)
         var user = await Insert(new IdentityUser { UserName = tag, Email = email });
         var org = await Insert(new Organization { Name = tag, CascadeId = ".0.0001." + tag + "." });
         await Insert(new UserOrganization { UserId = user.Id, OrganizationId = org.Id });
+        var role = await Insert(new IdentityRole { Name = tag });
+        await Insert(new IdentityUserRole { UserId = user.Id, RoleId = role.Id });
+        await Insert(new PermissionGrant { Name = "EngineeringService.Project", RoleName = tag });
         foreach (var cascade in new[] { ".0.0001." + tag + ".0002.", ".0.0009.", null, ".0.0007.0003." })
             await Insert(new Project { ProjectNumber = tag, ProjectName = tag + cascade, CascadeId = cascade });
 
@@ -128,6 +137,7 @@ public class CommonTests(AppFixture app)
         Assert.Equal(3, asUser.TotalCount);
         Assert.DoesNotContain(asUser.Items, x => x.CascadeId == ".0.0009.");
         Assert.Equal(4, asAdmin.TotalCount);
+        await app.Refused<ProjectAppService>(s => s.GetListAsync(Filter("ProjectNumber", tag)));
     }
 
     [Fact]
@@ -139,6 +149,8 @@ public class CommonTests(AppFixture app)
         Assert.Equal("XM-2023-01", byId.ProjectNumber);
 
         var saved = await common(s => s.SaveCalculation(new CalculationDto { SchemeName = "first" }));
+        var ownProject = Guid.NewGuid(); // a new calculation keeps the project it names
+        Assert.Equal(ownProject, (await common(s => s.SaveCalculation(new CalculationDto { SchemeName = "own", ProjectID = ownProject }))).ProjectID);
         saved.SchemeName = "renamed";
         await common(s => s.SaveCalculation(saved));
         Assert.Equal("renamed", (await common(s => s.GetCalculation(saved.Id))).SchemeName);
@@ -185,6 +197,10 @@ public class CommonTests(AppFixture app)
         current[0].V = 11;
         var kept = await app.Run<CurveZavAppService, PagedResultDto<CurveZavDto>>(s => s.SaveModelListDtoAsync(new() { current[0], new CurveZavDto { Z = 104, V = 90 } }, calId));
         Assert.Equal(new[] { (100d, 11d), (104d, 90d) }, kept.Items.OrderBy(x => x.Z).Select(x => (x.Z, x.V)));
+        await app.Refused<CurveZavAppService>(s => s.SaveModelDtoAsync(new CurveZavDto { CalculationID = calId, Z = 105, V = 95 }));
+        await app.Refused<CurveZavAppService>(s => s.SaveModelDtoAsync(kept.Items[0]));
+        await app.Refused<CurveZavAppService>(s => s.SaveModelListDtoAsync(new(), calId));
+        await app.Refused<CurveZavAppService>(s => s.PostCurveZavList(new()));
     }
 
     [Fact]
@@ -201,6 +217,8 @@ public class CommonTests(AppFixture app)
         Assert.Equal("41", nums.Items.Single(x => x.Id == cal.Id).CalculationNumber);
         Assert.Equal("41", (await app.Run<ICommonAppService, CalculationDto>(s => s.GetCalculation(cal.Id))).CalculationNumber); // kept by the unit of work
 
+        await app.Refused<CurveZavAppService>(s => s.DeleteStreamlineZav());
+        await app.Refused<CurveZavAppService>(s => s.DeleteHardZav());
         Assert.True(await app.Run<CurveZavAppService, bool>(s => s.DeleteStreamlineZav()));
         Assert.Equal(new[] { 10d, 11d, 12d }, (await app.Run<CurveZavAppService, List<CurveZavDto>>(s => s.GetByCalculationID(cal.Id))).Select(x => Math.Round(x.Z, 6)));
         Assert.True(await app.Run<CommonAppService, bool>(s => s.DeleteHardZav()));
@@ -217,6 +235,9 @@ public class CommonTests(AppFixture app)
         Assert.Equal(q, sz.QIntensity, 6);
         Assert.Equal(q / 167 * 5, sz.Rainfall, 6);
         Assert.Throws<ArgumentException>(() => app.Call<CommonAppService, double>(s => s.SzRainfallIntensityCal(5, 1, (SzRainfallIntensity.TypeRegion)99).QIntensity));
+        // a period between the table's 5 and 10 years lies between their intensities
+        double Eastern(int years) => app.Call<CommonAppService, double>(s => s.SzRainfallIntensityCal(5, years, SzRainfallIntensity.TypeRegion.Eastern).QIntensity);
+        Assert.InRange(Eastern(7), Eastern(5), Eastern(10));
 
         // C2 = 0.044 for 10 years: Q = C2·H24p·F^0.84
         Assert.Equal(0.044 * 200, app.Call<CommonAppService, GdPeakDischarge>(s => s.GdPeakDischargeCal(1, 200, 10)).Q, 9);
