@@ -12,6 +12,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
+using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 
 namespace Sylavex.EngineeringService.DischargeCapacitys;
@@ -60,6 +61,7 @@ public class DischargeCapacityAppService : CrudAppService<
     /// <returns></returns>
     public async override Task<DischargeCapacityDto?> GetAsync(Guid id)
     {
+        await CheckGetPolicyAsync();
         var item = await _repository.FindAsync(id);
         if (item == null) return null;
 
@@ -121,6 +123,7 @@ public class DischargeCapacityAppService : CrudAppService<
     public async Task<DischargeCapacityDto> CalById(Guid id)
     {
         var dto = await GetAsync(id);
+        if (dto == null) throw new EntityNotFoundException(typeof(DischargeCapacity), id);
 
         var model = ObjectMapper.Map<DischargeCapacityDto, DischargeCapacity>(dto);
         model.DcCruveZqSub();
@@ -137,6 +140,8 @@ public class DischargeCapacityAppService : CrudAppService<
     /// <returns></returns>
     public async Task<DischargeCapacityDto?> SaveModelDtoAsync(DischargeCapacityDto input, bool flagSaveas = false)
     {
+        if (flagSaveas || input.Id == Guid.Empty) await CheckCreatePolicyAsync();
+        else await CheckUpdatePolicyAsync();
         if (input.Calculation == null) input.Calculation = new CalculationDto();
         //泄流、计算
         if (flagSaveas && input.CalculationID != null)
@@ -152,7 +157,7 @@ public class DischargeCapacityAppService : CrudAppService<
         //子表
         if (input.CurveZqList != null)
         {
-            if (input.CurveZqList[0].CalculationID != Guid.Empty && !flagSaveas)
+            if (input.CurveZqList.Count > 0 && input.CurveZqList[0].CalculationID != Guid.Empty && !flagSaveas)
             {
                 //删除原有子项
                 var oldlist = await _curveZqRepository.GetListAsync(x => x.CalculationID == input.CalculationCurveZqID);
@@ -169,6 +174,12 @@ public class DischargeCapacityAppService : CrudAppService<
                     if (flagSaveas) caldto.SchemeName += "-副本";
                     var calitem = await _commonAppService.SaveCalculation(caldto);
                     input.CalculationCurveZqID = calitem.Id;
+                }
+                else
+                {
+                    //删除原有子项
+                    var oldlist = await _curveZqRepository.GetListAsync(x => x.CalculationID == input.CalculationCurveZqID);
+                    await _curveZqRepository.DeleteManyAsync(oldlist);
                 }
                 //置ID
                 foreach (var zq in input.CurveZqList) { zq.CalculationID = input.CalculationCurveZqID; zq.Id = Guid.Empty; }

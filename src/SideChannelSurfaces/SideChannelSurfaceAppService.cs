@@ -13,6 +13,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
+using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Identity;
 
@@ -49,6 +50,7 @@ namespace Sylavex.EngineeringService.SideChannelSurfaces
 
         public override async Task<SideChannelSurfaceDto> GetAsync(Guid id)
         {
+            await CheckGetPolicyAsync();
             var item = await _repository.FindAsync(id);
             if (item == null) return null;
             var dto = ObjectMapper.Map<SideChannelSurface, SideChannelSurfaceDto>(item);
@@ -84,6 +86,7 @@ namespace Sylavex.EngineeringService.SideChannelSurfaces
         public async Task<SideChannelSurfaceDto> CalById(Guid id)
         {
             var dto = await this.GetAsync(id);
+            if (dto == null) throw new EntityNotFoundException(typeof(SideChannelSurface), id);
             var model = this.ObjectMapper.Map<SideChannelSurfaceDto, SideChannelSurface>(dto);
             model.ScsSub();
             dto = ObjectMapper.Map<SideChannelSurface, SideChannelSurfaceDto>(model);
@@ -93,6 +96,8 @@ namespace Sylavex.EngineeringService.SideChannelSurfaces
 
         public async Task<SideChannelSurfaceDto> SaveModelDtoAsync(SideChannelSurfaceDto input, bool flagSaveas = false)
         {
+            if (flagSaveas || input.Id == Guid.Empty) await CheckCreatePolicyAsync();
+            else await CheckUpdatePolicyAsync();
             if (input.Calculation == null) input.Calculation = new CalculationDto();
 
             if (flagSaveas && input.CalculationID != null)

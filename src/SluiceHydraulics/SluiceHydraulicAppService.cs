@@ -12,6 +12,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System.Reflection;
 using Volo.Abp.Content;
+using Volo.Abp.Domain.Entities;
 
 namespace Sylavex.EngineeringService.SluiceHydraulics
 {
@@ -53,6 +54,7 @@ namespace Sylavex.EngineeringService.SluiceHydraulics
 
         public override async Task<SluiceHydraulicDto> GetAsync(Guid id)
         {
+            await CheckGetPolicyAsync().ConfigureAwait(false);
             var item = await _repository.FindAsync(id, true).ConfigureAwait(false);
             if (item == null) return null;
 
@@ -91,9 +93,11 @@ namespace Sylavex.EngineeringService.SluiceHydraulics
         public async Task<SluiceHydraulicDto> CalById(Guid id)
         {
             var dto = await GetAsync(id).ConfigureAwait(false);
+            if (dto == null) throw new EntityNotFoundException(typeof(SluiceHydraulic), id);
 
             var model = ObjectMapper.Map<SluiceHydraulicDto, SluiceHydraulic>(dto);
             model.DischargeCheck();
+            model.DischargeCapacityHole(1, 1, 0);
 
             dto = ObjectMapper.Map<SluiceHydraulic, SluiceHydraulicDto>(model);
 
@@ -102,6 +106,8 @@ namespace Sylavex.EngineeringService.SluiceHydraulics
 
         public async Task<SluiceHydraulicDto> SaveModelDtoAsync(SluiceHydraulicDto input, bool flagSaveas = false)
         {
+            if (flagSaveas || input.Id == Guid.Empty) await CheckCreatePolicyAsync().ConfigureAwait(false);
+            else await CheckUpdatePolicyAsync().ConfigureAwait(false);
             if (input.Calculation == null) input.Calculation = new CalculationDto();
 
             if (flagSaveas && input.CalculationID != null)

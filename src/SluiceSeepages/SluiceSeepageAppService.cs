@@ -13,6 +13,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
+using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 
 namespace Sylavex.EngineeringService.SluiceSeepages
@@ -48,6 +49,7 @@ namespace Sylavex.EngineeringService.SluiceSeepages
 
         public override async Task<SluiceSeepageDto> GetAsync(Guid id)
         {
+            await CheckGetPolicyAsync();
             var item = await _repository.FindAsync(id);
             if (item == null) return null;
 
@@ -84,6 +86,7 @@ namespace Sylavex.EngineeringService.SluiceSeepages
         public async  Task<SluiceSeepageDto> CalById(Guid id)
         {
             var dto = await GetAsync(id);
+            if (dto == null) throw new EntityNotFoundException(typeof(SluiceSeepage), id);
             var model = ObjectMapper.Map<SluiceSeepageDto, SluiceSeepage>(dto);
             model.ScSub();
             dto = ObjectMapper.Map<SluiceSeepage, SluiceSeepageDto>(model);
@@ -93,6 +96,8 @@ namespace Sylavex.EngineeringService.SluiceSeepages
         //保存或添加模型
         public async Task<SluiceSeepageDto> SaveModelDtoAsync(SluiceSeepageDto input, bool flagSaveas = false)
         {
+            if (flagSaveas || input.Id == Guid.Empty) await CheckCreatePolicyAsync();
+            else await CheckUpdatePolicyAsync();
             if (input.Calculation == null) input.Calculation = new CalculationDto();
             if (flagSaveas&& input.CalculationID != null)
             {

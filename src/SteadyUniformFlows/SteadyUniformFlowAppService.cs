@@ -11,6 +11,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Volo.Abp.Application.Services;
+using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 
 namespace Sylavex.EngineeringService.SteadyUniformFlows
@@ -45,6 +46,7 @@ namespace Sylavex.EngineeringService.SteadyUniformFlows
 
         public override async Task<SteadyUniformFlowDto> GetAsync(Guid id)
         {
+            await CheckGetPolicyAsync().ConfigureAwait(false);
             var item = await _repository.FindAsync(id).ConfigureAwait(false);
             if (item == null) return null;
 
@@ -81,6 +83,7 @@ namespace Sylavex.EngineeringService.SteadyUniformFlows
         public async Task<SteadyUniformFlowDto> CalById(Guid id)
         {
             var dto = await GetAsync(id).ConfigureAwait(false);
+            if (dto == null) throw new EntityNotFoundException(typeof(SteadyUniformFlow), id);
             var model = ObjectMapper.Map<SteadyUniformFlowDto, SteadyUniformFlow>(dto);
             model.SufSub();
             dto = ObjectMapper.Map<SteadyUniformFlow, SteadyUniformFlowDto>(model);
@@ -90,6 +93,8 @@ namespace Sylavex.EngineeringService.SteadyUniformFlows
 
         public async Task<SteadyUniformFlowDto> SaveModelDtoAsync(SteadyUniformFlowDto input, bool flagSaveas = false)
         {
+            if (flagSaveas || input.Id == Guid.Empty) await CheckCreatePolicyAsync().ConfigureAwait(false);
+            else await CheckUpdatePolicyAsync().ConfigureAwait(false);
             input.Calculation ??= new CalculationDto();
             if (flagSaveas && input.CalculationID != null)
             {

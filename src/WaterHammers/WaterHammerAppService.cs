@@ -41,6 +41,7 @@ namespace Sylavex.EngineeringService.WaterHammers
         }
         public override async Task<WaterHammerDto> GetAsync(Guid id)
         {
+            await CheckGetPolicyAsync().ConfigureAwait(false);
             var item = await _repository.FindAsync(id).ConfigureAwait(false);
             if (item == null) return null;
 
@@ -80,6 +81,8 @@ namespace Sylavex.EngineeringService.WaterHammers
         public async Task<WaterHammerDto> SaveModelDtoAsync(WaterHammerDto input, bool flagSaveas = false)
         {
 
+            if (flagSaveas == true || input.Id == Guid.Empty) await CheckCreatePolicyAsync().ConfigureAwait(false);
+            else await CheckUpdatePolicyAsync().ConfigureAwait(false);
             if (input.Calculation == null) input.Calculation = new CalculationDto();
             if (flagSaveas == true && input.CalculationID != null)
             {

@@ -12,6 +12,7 @@ using System.Linq.Dynamic.Core;
 using System.Reflection;
 using System.Threading.Tasks;
 using Volo.Abp.Application.Services;
+using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.ObjectMapping;
 
@@ -72,6 +73,7 @@ namespace Sylavex.EngineeringService.WaterSurfaceProfiles
 
         public override async Task<WaterSurfaceProfileDto> GetAsync(Guid id)
         {
+            await CheckGetPolicyAsync();
             var item = await _repository.FindAsync(id);
             if (item == null) return null;
 
@@ -150,6 +152,7 @@ namespace Sylavex.EngineeringService.WaterSurfaceProfiles
         public async Task<WaterSurfaceProfileDto> CalById(Guid id)
         {
             var dto = await GetAsync(id);
+            if (dto == null) throw new EntityNotFoundException(typeof(WaterSurfaceProfile), id);
             var model = ObjectMapper.Map<WaterSurfaceProfileDto, WaterSurfaceProfile>(dto);
             model.WtsfSub();
             dto = ObjectMapper.Map<WaterSurfaceProfile, WaterSurfaceProfileDto>(model);
@@ -158,6 +161,8 @@ namespace Sylavex.EngineeringService.WaterSurfaceProfiles
 
         public async Task<WaterSurfaceProfileDto> SaveModelDtoAsync(WaterSurfaceProfileDto input, bool flagSaveas = false)
         {
+            if (flagSaveas || input.Id == Guid.Empty) await CheckCreatePolicyAsync();
+            else await CheckUpdatePolicyAsync();
             Guid saveasId = Guid.Empty;
 
             if (input.Calculation == null) input.Calculation = new CalculationDto();
@@ -183,6 +188,7 @@ namespace Sylavex.EngineeringService.WaterSurfaceProfiles
                     var calitem = await _commonAppService.SaveCalculation(caldto);
                     input.CalculationRiverSectionDesignID = calitem.Id;
                 }
+                else await _riverSectionDesignRepository.DeleteManyAsync(await _riverSectionDesignRepository.GetListAsync(x => x.CalculationID == input.CalculationRiverSectionDesignID));
                 foreach (var item in input.RsdList) item.CalculationID = input.CalculationRiverSectionDesignID;
                 await _riverSectionDesignRepository.InsertManyAsync(ObjectMapper.Map<List<RiverSectionDesignDto>, List<RiverSectionDesign>>(input.RsdList));
             }
@@ -199,6 +205,7 @@ namespace Sylavex.EngineeringService.WaterSurfaceProfiles
                     var calitem = await _commonAppService.SaveCalculation(caldto);
                     input.CalculationLongitudinalProfileDesignID = calitem.Id;
                 }
+                else await _longitudinalProfileDesignRepository.DeleteManyAsync(await _longitudinalProfileDesignRepository.GetListAsync(x => x.CalculationID == input.CalculationLongitudinalProfileDesignID));
                 foreach (var item in input.LpdList) item.CalculationID = input.CalculationLongitudinalProfileDesignID;
                 await _longitudinalProfileDesignRepository.InsertManyAsync(ObjectMapper.Map<List<LongitudinalProfileDesignDto>, List<LongitudinalProfileDesign>>(input.LpdList));
             }
@@ -211,10 +218,11 @@ namespace Sylavex.EngineeringService.WaterSurfaceProfiles
                 {
                     var caldto = new CalculationDto();
                     caldto.CalculationLabel = "";
-                    caldto.CalculationType = "WaterSurfaceProfileResult";
+                    caldto.CalculationType = "HorizontalSectionLayout";
                     var calitem = await _commonAppService.SaveCalculation(caldto);
                     input.CalculationHorizontalSectionLayoutID = calitem.Id;
                 }
+                else await _horizontalSectionLayoutRepository.DeleteManyAsync(await _horizontalSectionLayoutRepository.GetListAsync(x => x.CalculationID == input.CalculationHorizontalSectionLayoutID));
                 foreach (var item in input.HslList) item.CalculationID = input.CalculationHorizontalSectionLayoutID;
                 await _horizontalSectionLayoutRepository.InsertManyAsync(ObjectMapper.Map<List<HorizontalSectionLayoutDto>, List<HorizontalSectionLayout>>(input.HslList));
             }
@@ -231,6 +239,7 @@ namespace Sylavex.EngineeringService.WaterSurfaceProfiles
                     var calitem = await _commonAppService.SaveCalculation(caldto);
                     input.CalculationWaterSurfaceConditionID = calitem.Id;
                 }
+                else await _waterSurfaceConditionRepository.DeleteManyAsync(await _waterSurfaceConditionRepository.GetListAsync(x => x.CalculationID == input.CalculationWaterSurfaceConditionID));
                 foreach (var item in input.WscList) item.CalculationID = input.CalculationWaterSurfaceConditionID;
                 await _waterSurfaceConditionRepository.InsertManyAsync(ObjectMapper.Map<List<WaterSurfaceConditionDto>, List<WaterSurfaceCondition>>(input.WscList));
             }
@@ -243,10 +252,11 @@ namespace Sylavex.EngineeringService.WaterSurfaceProfiles
                 {
                     var caldto = new CalculationDto();
                     caldto.CalculationLabel = "";
-                    caldto.CalculationType = "WaterSurfaceProfileResult";
+                    caldto.CalculationType = "FloodRountingCondition";
                     var calitem = await _commonAppService.SaveCalculation(caldto);
                     input.CalculationFloodRountingConditionID = calitem.Id;
                 }
+                else await _floodRountingConditionRepository.DeleteManyAsync(await _floodRountingConditionRepository.GetListAsync(x => x.CalculationID == input.CalculationFloodRountingConditionID));
                 foreach (var item in input.FrcList) item.CalculationID = input.CalculationFloodRountingConditionID;
                 await _floodRountingConditionRepository.InsertManyAsync(ObjectMapper.Map<List<FloodRountingConditionDto>, List<FloodRountingCondition>>(input.FrcList));
             }

@@ -65,6 +65,15 @@ public class DischargeCapacityTests(AppFixture app)
         Assert.Equal(4, (await Load(saved.CalculationID)).CurveZqList.Count);
         var byId = await Run(s => s.CalById(copy.Id));
         Assert.Equal(157.4300, byId.CurveZqList[3].Q, 3); // 3 holes: 1.5 · 104.9533
+        copy.CurveZqList = Cal(Input(102)).CurveZqList; // new points, as imported: they replace the stored ones
+        await Run(s => s.SaveModelDtoAsync(copy));
+        Assert.Equal(3, (await Load(copy.CalculationID)).CurveZqList.Count);
+        var empty = Input();
+        empty.CurveZqList = [];
+        Assert.NotEqual(Guid.Empty, (await Run(s => s.SaveModelDtoAsync(empty))).Id);
+        await app.Refused<DischargeCapacityAppService>(s => s.GetAsync(saved.Id));
+        await app.Refused<DischargeCapacityAppService>(s => s.SaveModelDtoAsync(Input()));
+        await app.Refused<DischargeCapacityAppService>(s => s.SaveModelDtoAsync(copy));
     }
 
     [Fact]

@@ -52,6 +52,9 @@ public class OpenChannelTests(AppFixture app)
         Assert.Equal((copy.Id, "suf-副本", 2.1688), (loaded.Id, loaded.Calculation.SchemeName, R4(loaded.H0)));
         Assert.Equal(id, (await app.Run<SteadyUniformFlowAppService, SteadyUniformFlowDto>(s => s.GetByCalculationID(calId))).Id);
         Assert.Equal(1.0531, R4((await app.Run<SteadyUniformFlowAppService, SteadyUniformFlowDto>(s => s.CalById(id))).Hc));
+        await app.Refused<SteadyUniformFlowAppService>(s => s.GetAsync(id));
+        await app.Refused<SteadyUniformFlowAppService>(s => s.SaveModelDtoAsync(new()));
+        await app.Refused<SteadyUniformFlowAppService>(s => s.SaveModelDtoAsync(loaded));
     }
 
     [Fact]
@@ -77,6 +80,9 @@ public class OpenChannelTests(AppFixture app)
         Assert.Equal(copy.Id, (await app.Run<SideChannelSurfaceAppService, SideChannelSurfaceDto>(s => s.GetByCalculationID(copy.CalculationID.Value))).Id);
         var byId = await app.Run<SideChannelSurfaceAppService, SideChannelSurfaceDto>(s => s.CalById(id));
         Assert.Equal(d.UpstreamWaterLevel, byId.UpstreamWaterLevel);
+        await app.Refused<SideChannelSurfaceAppService>(s => s.GetAsync(id));
+        await app.Refused<SideChannelSurfaceAppService>(s => s.SaveModelDtoAsync(Side()));
+        await app.Refused<SideChannelSurfaceAppService>(s => s.SaveModelDtoAsync(copy));
     }
 
     // friction slope n²v²/R^(4/3) of a trapezoid
@@ -130,6 +136,9 @@ public class OpenChannelTests(AppFixture app)
         var (id, calId) = (saved.Id, saved.CalculationID.Value);
         var copy = await app.Run<WaterSurfaceProfileAppService, WaterSurfaceProfileDto>(s => s.SaveModelDtoAsync(saved, true));
         Assert.NotEqual(calId, copy.CalculationID.Value);
+        var fresh = ImportWsp(); // re-imported lists replace the stored rows
+        (copy.RsdList, copy.LpdList, copy.HslList, copy.WscList, copy.FrcList) = (fresh.RsdList, fresh.LpdList, fresh.HslList, fresh.WscList, fresh.FrcList);
+        await app.Run<WaterSurfaceProfileAppService, WaterSurfaceProfileDto>(s => s.SaveModelDtoAsync(copy));
         foreach (var c in new[] { calId, copy.CalculationID.Value })
         {
             var l = await app.Run<WaterSurfaceProfileAppService, WaterSurfaceProfileDto>(s => s.GetByCalculationID(c));
@@ -139,6 +148,9 @@ public class OpenChannelTests(AppFixture app)
         }
         var byId = await app.Run<WaterSurfaceProfileAppService, WaterSurfaceProfileDto>(s => s.CalById(id));
         Assert.Equal(h9500, byId.WscdaList[19].Depth);
+        await app.Refused<WaterSurfaceProfileAppService>(s => s.GetAsync(id));
+        await app.Refused<WaterSurfaceProfileAppService>(s => s.SaveModelDtoAsync(ImportWsp()));
+        await app.Refused<WaterSurfaceProfileAppService>(s => s.SaveModelDtoAsync(copy));
     }
 
     [Fact]

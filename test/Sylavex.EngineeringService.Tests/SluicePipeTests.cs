@@ -156,6 +156,15 @@ public class SluicePipeTests(AppFixture app)
         await Jobs<WaterHammerAppService, WaterHammerDto, CreateUpdateWaterHammerDto>(CalHammer(Hammer(3, 10)), x => x.HMax);
         await Jobs<ExposedPenstockAppService, ExposedPenstockDto, CreateUpdateExposedPenstockDto>(CalPenstock(Penstock(20)), x => x.Sigma);
         await Jobs<PipeStructuralDesignAppService, PipeStructuralDesignDto, CreateUpdatePipeStructuralDesignDto>(CalPipe(Pipe()), x => x.PsdrList[2].Stress);
+        await app.Refused<SluiceHydraulicAppService>(s => s.GetAsync(Guid.NewGuid()));
+        await app.Refused<SluiceHydraulicAppService>(s => s.SaveModelDtoAsync(Sluice()));
+        await app.Refused<SluiceHydraulicAppService>(s => s.SaveModelDtoAsync(new() { Id = Guid.NewGuid() }));
+        await app.Refused<SluiceSeepageAppService>(s => s.GetAsync(Guid.NewGuid()));
+        await app.Refused<SluiceSeepageAppService>(s => s.SaveModelDtoAsync(new()));
+        await app.Refused<SluiceSeepageAppService>(s => s.SaveModelDtoAsync(new() { Id = Guid.NewGuid() }));
+        await app.Refused<WaterHammerAppService>(s => s.GetAsync(Guid.NewGuid()));
+        await app.Refused<WaterHammerAppService>(s => s.SaveModelDtoAsync(Hammer(3, 10)));
+        await app.Refused<WaterHammerAppService>(s => s.SaveModelDtoAsync(new() { Id = Guid.NewGuid() }));
     }
 
     private async Task Jobs<TS, TD, TC>(TD dto, Func<TD, double> result) where TD : EntityDto<Guid>
