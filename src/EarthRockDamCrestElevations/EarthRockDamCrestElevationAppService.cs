@@ -17,6 +17,7 @@ using Microsoft.EntityFrameworkCore;
 using System.Collections.Generic;
 
 using Volo.Abp.Application.Dtos;
+using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Application.Services;
 using Volo.Abp.Identity;
@@ -78,6 +79,7 @@ namespace Sylavex.EngineeringService.EarthRockDamCrestElevations
         /// <returns></returns>
         public override async Task<EarthRockDamCrestElevationDto> GetAsync(Guid id)
         {
+            await CheckGetPolicyAsync();
             var item = await _repository.FindAsync(id);
             if (item == null) return null;
             var dto = base.ObjectMapper.Map<EarthRockDamCrestElevation, EarthRockDamCrestElevationDto>(item);
@@ -129,6 +131,7 @@ namespace Sylavex.EngineeringService.EarthRockDamCrestElevations
         public async Task<EarthRockDamCrestElevationDto> CalById(Guid id)
         {
             var dto = await GetAsync(id);
+            if (dto == null) throw new EntityNotFoundException(typeof(EarthRockDamCrestElevation), id);
             var model = base.ObjectMapper.Map<EarthRockDamCrestElevationDto, EarthRockDamCrestElevation>(dto);
             model.ErDamSub();
             dto = base.ObjectMapper.Map<EarthRockDamCrestElevation, EarthRockDamCrestElevationDto>(model);
@@ -143,6 +146,8 @@ namespace Sylavex.EngineeringService.EarthRockDamCrestElevations
         /// <returns></returns>
         public async Task<EarthRockDamCrestElevationDto> SaveModelDtoAsync(EarthRockDamCrestElevationDto input, bool flagSaveas = false)
         {
+            if (flagSaveas || input.Id == Guid.Empty) await CheckCreatePolicyAsync();
+            else await CheckUpdatePolicyAsync();
 
             if (input.Calculation == null) input.Calculation = new CalculationDto();
             if (flagSaveas && input.CalculationID != null)

@@ -115,8 +115,8 @@ public class ElasticFoundationBeamAppService : CrudAppService<ElasticFoundationB
     /// <returns></returns>
     public async Task<ElasticFoundationBeamDto> CalById(Guid id)
     {
-        // A missing id gives a null dto here, which is then passed on to the mapper.
         var dto = await GetAsync(id).ConfigureAwait(false);
+        if (dto == null) throw new EntityNotFoundException(typeof(ElasticFoundationBeam), id);
         var model = ObjectMapper.Map<ElasticFoundationBeamDto, ElasticFoundationBeam>(dto);
         model.EfbSub();
         dto = ObjectMapper.Map<ElasticFoundationBeam, ElasticFoundationBeamDto>(model);

@@ -12,6 +12,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 using Sylavex.EngineeringService.Calculations.Dtos;
+using Volo.Abp.Domain.Entities;
 
 namespace Sylavex.EngineeringService.GravityRetainingWalls
 {
@@ -41,6 +42,7 @@ namespace Sylavex.EngineeringService.GravityRetainingWalls
 
         public override async Task<GravityRetainingWallDto> GetAsync(Guid id)
         {
+            await CheckGetPolicyAsync();
             var item = await _repository.FindAsync(id);
             if (item != null)
             {
@@ -84,6 +86,7 @@ namespace Sylavex.EngineeringService.GravityRetainingWalls
         public async Task<GravityRetainingWallDto> CalById(Guid id)
         {
             var dto = await GetAsync(id);
+            if (dto == null) throw new EntityNotFoundException(typeof(GravityRetainingWall), id);
             var model = ObjectMapper.Map<GravityRetainingWallDto, GravityRetainingWall>(dto);
             model.GrwSub();
             dto = ObjectMapper.Map<GravityRetainingWall, GravityRetainingWallDto>(model);
@@ -92,6 +95,8 @@ namespace Sylavex.EngineeringService.GravityRetainingWalls
 
         public async Task<GravityRetainingWallDto> SaveModelDtoAsync(GravityRetainingWallDto input, bool flagSaveas = false)
         {
+            if (flagSaveas == true || input.Id == Guid.Empty) await CheckCreatePolicyAsync();
+            else await CheckUpdatePolicyAsync();
             if (input.Calculation == null) input.Calculation = new CalculationDto();
             if (flagSaveas == true && input.CalculationID != null)
             {

@@ -12,6 +12,7 @@ using Sylavex.EngineeringService.PenstockDesigns.Dtos;
 using Sylavex.EngineeringService.PenstockDesigns;
 using Sylavex.EngineeringService.Permissions;
 using Volo.Abp.Application.Services;
+using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 using Sylavex.EngineeringService.Calculations.Dtos;
 using Sylavex.EngineeringService.Commons;
@@ -45,6 +46,7 @@ namespace Sylavex.EngineeringService.PenstockDesigns
 
 		public async Task<ExposedPenstockDto> GetByCalculationID(Guid calId)
 		{
+			await CheckGetPolicyAsync().ConfigureAwait(false);
 			var item = (await _repository.GetQueryableAsync().ConfigureAwait(false)).Where(x => x.CalculationID == calId).FirstOrDefault();
 			if (item == null) return null;
 			var dto = ObjectMapper.Map<ExposedPenstock, ExposedPenstockDto>(item);
@@ -56,6 +58,7 @@ namespace Sylavex.EngineeringService.PenstockDesigns
 
 		public override async Task<ExposedPenstockDto> GetAsync(Guid id)
 		{
+			await CheckGetPolicyAsync().ConfigureAwait(false);
 			var item = await _repository.FindAsync(id).ConfigureAwait(false);
 			if (item == null) return null;
 			var dto = ObjectMapper.Map<ExposedPenstock, ExposedPenstockDto>(item);
@@ -117,6 +120,7 @@ namespace Sylavex.EngineeringService.PenstockDesigns
 		public async Task<ExposedPenstockDto> CalById(Guid id)
 		{
 			var g = await GetAsync(id).ConfigureAwait(false);
+			if (g == null) throw new EntityNotFoundException(typeof(ExposedPenstock), id);
 			var model = base.ObjectMapper.Map<ExposedPenstockDto, ExposedPenstock>(g);
 			model.SpdSub();
 
@@ -133,6 +137,8 @@ namespace Sylavex.EngineeringService.PenstockDesigns
 
 		public async Task<ExposedPenstockDto> SaveModelDtoAsync(ExposedPenstockDto input, bool flagSaveas = false)
 		{
+			if (flagSaveas || input.Id == Guid.Empty) await CheckCreatePolicyAsync().ConfigureAwait(false);
+			else await CheckUpdatePolicyAsync().ConfigureAwait(false);
 			if (input.Calculation == null) input.Calculation = new CalculationDto();
 			if (flagSaveas && input.CalculationID != null)
 			{

@@ -77,6 +77,7 @@ namespace Sylavex.EngineeringService.PipeStructuralDesigns
         /// </summary>
         public override async Task<PipeStructuralDesignDto> GetAsync(Guid id)
         {
+            await CheckGetPolicyAsync().ConfigureAwait(false);
             var item = await _repository.FindAsync(id).ConfigureAwait(false);
             if (item == null)
                 return null;
@@ -118,6 +119,7 @@ namespace Sylavex.EngineeringService.PipeStructuralDesigns
         public async Task<PipeStructuralDesignDto> CalById(Guid id) 
         {
             var dto = await GetAsync(id).ConfigureAwait(false);
+            if (dto == null) throw new EntityNotFoundException(typeof(PipeStructuralDesign), id);
             var model = ObjectMapper.Map<PipeStructuralDesignDto, PipeStructuralDesign>(dto);
             model.PsdSub();
             dto = ObjectMapper.Map<PipeStructuralDesign, PipeStructuralDesignDto>(model);
@@ -135,6 +137,8 @@ namespace Sylavex.EngineeringService.PipeStructuralDesigns
         /// <returns>一个保存后的对象</returns>
         public async Task<PipeStructuralDesignDto> SaveModelDtoAsync(PipeStructuralDesignDto input, bool flagSaveas = false)
         {
+            if (flagSaveas || input.Id == Guid.Empty) await CheckCreatePolicyAsync().ConfigureAwait(false);
+            else await CheckUpdatePolicyAsync().ConfigureAwait(false);
             if (input.Calculation == null)
                 input.Calculation = new CalculationDto();
             if (flagSaveas && input.CalculationID.HasValue)//判断是否为另存为操作

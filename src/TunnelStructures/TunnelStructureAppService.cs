@@ -11,6 +11,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Volo.Abp.Application.Services;
+using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 
 namespace Sylavex.EngineeringService.TunnelStructures
@@ -48,6 +49,7 @@ namespace Sylavex.EngineeringService.TunnelStructures
         }
         public override async Task<TunnelStructureDto> GetAsync(Guid id)
         {
+            await CheckGetPolicyAsync().ConfigureAwait(false);
             var item = await _repository.FindAsync(id, true).ConfigureAwait(false);
             if (item == null) return null;
             var dto = ObjectMapper.Map<TunnelStructure, TunnelStructureDto>(item);
@@ -92,8 +94,8 @@ namespace Sylavex.EngineeringService.TunnelStructures
         public async Task<TunnelStructureDto> CalById(Guid id)
         {
 
-            // GetAsync returns null for an unknown id, and that null is passed on to the mapping.
             var dto = await GetAsync(id).ConfigureAwait(false);
+            if (dto == null) throw new EntityNotFoundException(typeof(TunnelStructure), id);
             var model = ObjectMapper.Map<TunnelStructureDto, TunnelStructure>(dto);
             model.Cal();
             dto = ObjectMapper.Map<TunnelStructure, TunnelStructureDto>(model);
@@ -104,6 +106,8 @@ namespace Sylavex.EngineeringService.TunnelStructures
 
         public async Task<TunnelStructureDto> SaveModelDtoAsync(TunnelStructureDto input, bool flagSaveas = false)
         {
+            if (flagSaveas || input.Id == Guid.Empty) await CheckCreatePolicyAsync().ConfigureAwait(false);
+            else await CheckUpdatePolicyAsync().ConfigureAwait(false);
 
             input.Calculation ??= new();
 

@@ -9,9 +9,14 @@ using Sylavex.EngineeringService.ElasticFoundationBeams;
 using Sylavex.EngineeringService.ElasticFoundationBeams.Dtos;
 using Sylavex.EngineeringService.GravityRetainingWalls;
 using Sylavex.EngineeringService.GravityRetainingWalls.Dtos;
+using Sylavex.EngineeringService.PenstockDesigns;
+using Sylavex.EngineeringService.PenstockDesigns.Dtos;
+using Sylavex.EngineeringService.PipeStructuralDesigns;
+using Sylavex.EngineeringService.PipeStructuralDesigns.Dtos;
 using Sylavex.EngineeringService.TunnelStructures;
 using Sylavex.EngineeringService.TunnelStructures.Dtos;
 using Volo.Abp.Application.Dtos;
+using Volo.Abp.Domain.Entities;
 using Xunit;
 
 namespace Sylavex.EngineeringService.Tests;
@@ -145,6 +150,22 @@ public class StructureTests(AppFixture app)
         await Jobs<ElasticFoundationBeamAppService, ElasticFoundationBeamDto, CreateUpdateElasticFoundationBeamDto>(CalBeam(Beam()), x => x.MaxMoment);
         await Jobs<EarthRockDamCrestElevationAppService, EarthRockDamCrestElevationDto, CreateUpdateEarthRockDamCrestElevationDto>(CalDam(Dam()), x => x.CrestElevation);
         await Jobs<ConcreteTemperatureSolutionAppService, ConcreteTemperatureSolutionDto, CreateUpdateConcreteTemperatureSolutionDto>(CalCts(await InitCts()), x => x.MaxPlacingTemperature);
+        await Guarded<GravityRetainingWallAppService, GravityRetainingWallDto>();
+        await Guarded<TunnelStructureAppService, TunnelStructureDto>();
+        await Guarded<ElasticFoundationBeamAppService, ElasticFoundationBeamDto>();
+        await Guarded<EarthRockDamCrestElevationAppService, EarthRockDamCrestElevationDto>();
+        await Guarded<ExposedPenstockAppService, ExposedPenstockDto>();
+        await Guarded<PipeStructuralDesignAppService, PipeStructuralDesignDto>();
+        await app.Refused<ExposedPenstockAppService>(s => s.GetByCalculationID(Guid.NewGuid()));
+    }
+
+    // a user without the permissions gets, adds and overwrites nothing; CalById of an unknown id is not found
+    private async Task Guarded<TS, TD>() where TD : EntityDto<Guid>, new()
+    {
+        await app.Refused<TS>(s => (Task)((dynamic)s).GetAsync(Guid.NewGuid()));
+        foreach (var id in new[] { Guid.Empty, Guid.NewGuid() })
+            await app.Refused<TS>(s => (Task)((dynamic)s).SaveModelDtoAsync(new TD { Id = id }, false));
+        await Assert.ThrowsAsync<EntityNotFoundException>(() => app.Run<TS, TD>(s => (Task<TD>)((dynamic)s).CalById(Guid.NewGuid())));
     }
 
     private async Task Jobs<TS, TD, TC>(TD dto, Func<TD, double> result) where TD : EntityDto<Guid>
