@@ -136,6 +136,7 @@ public class FloodForecastAppService : CrudAppService<
     public async Task<FloodForecastDto?> CalById(Guid id)
     {
         var dto = await GetAsync(id);
+        if (dto == null) return null;
 
         var model = ObjectMapper.Map<FloodForecastDto, FloodForecast>(dto);
 

@@ -18,6 +18,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Volo.Abp.Application.Services;
+using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 
 namespace Sylavex.EngineeringService.FloodRountings;
@@ -72,6 +73,7 @@ public class FloodRountingAppService : CrudAppService<
     }
     public override async Task<FloodRountingDto> GetAsync(Guid id)
     {
+        await CheckGetPolicyAsync();
         var item = await _repository.FindAsync(id);
         if (item == null) return null;
         item.FrZvList = (await _curveZavRepository.GetListAsync(x => x.CalculationID == item.CalculationCurveZavID)).OrderBy(x => x.Z).ToList();
@@ -85,7 +87,7 @@ public class FloodRountingAppService : CrudAppService<
     {
         string modelName = "FloodRounting";
         FloodRountingDto? dto = new FloodRountingDto();
-        var upload = files.Where(x => x.FileName.Contains(modelName)).FirstOrDefault();
+        var upload = files.Where(x => x.FileName.Contains(modelName) && !x.FileName.Contains("FloodRountingHydrograph") && !x.FileName.Contains("FloodRountingProcess")).FirstOrDefault();
         if (upload == null) return null;
         dto = ClassLibrary.SylavexClassLibrary.ImportDataFromUploadTxt(upload, dto.GetType().GetTypeInfo()).OfType<FloodRountingDto>().FirstOrDefault();
         if (dto == null) return null;
@@ -122,6 +124,7 @@ public class FloodRountingAppService : CrudAppService<
     public async Task<FloodRountingDto?> CalById(Guid id)
     {
         var dto = await GetAsync(id);
+        if (dto == null) throw new EntityNotFoundException(typeof(FloodRounting), id);
         var model = ObjectMapper.Map<FloodRountingDto, FloodRounting>(dto);
         model.FRSub();
 
@@ -170,6 +173,7 @@ public class FloodRountingAppService : CrudAppService<
     /// <returns></returns>
     public async Task<FloodRountingDto> SaveModelDtoAsync(FloodRountingDto input, bool flagSaveas = false)
     {
+        await (flagSaveas || input.Id == Guid.Empty ? CheckCreatePolicyAsync() : CheckUpdatePolicyAsync());
         if (input.Calculation == null) input.Calculation = new CalculationDto();
         //另存为创建新的Calculation
         if (flagSaveas && input.CalculationID != null)
@@ -184,7 +188,7 @@ public class FloodRountingAppService : CrudAppService<
         input.CalculationID = input.Calculation.Id;
 
         // 添加 FrZvList 关联Calcullation,调用的保存基础数据的服务接口，无返回值。
-        if (input.FrZvList != null && input.FrZvList[0].CalculationID == Guid.Empty)
+        if (input.FrZvList != null && input.FrZvList.Count > 0 && input.FrZvList[0].CalculationID == Guid.Empty)
         {
             if (input.CalculationCurveZavID == Guid.Empty || input.CalculationCurveZavID == null)
             {
@@ -199,12 +203,12 @@ public class FloodRountingAppService : CrudAppService<
             await _curveZavRepository.InsertManyAsync(ObjectMapper.Map<List<CurveZavDto>, List<CurveZav>>(input.FrZvList));
         }
         // 添加 FrZqList 关联Calcullation,调用的保存基础数据的服务接口，无返回值。
-        if (input.FrZqList != null && input.FrZqList[0].CalculationID == Guid.Empty)
+        if (input.FrZqList != null && input.FrZqList.Count > 0 && input.FrZqList[0].CalculationID == Guid.Empty)
         {
             if (input.CalculationCurveZqID == Guid.Empty || input.CalculationCurveZqID == null)
             {
                 CalculationDto caldto = new CalculationDto();
-                caldto.CalculationLabel = "水位库容关系";
+                caldto.CalculationLabel = "水位泄量关系";
                 caldto.CalculationType = "CurveZq";
                 if (flagSaveas) caldto.SchemeName += "-副本";
                 var calitem = await _commonAppService.SaveCalculation(caldto);
@@ -214,7 +218,7 @@ public class FloodRountingAppService : CrudAppService<
             await _curveZqRepository.InsertManyAsync(ObjectMapper.Map<List<CurveZqDto>, List<CurveZq>>(input.FrZqList));
         }
         // 添加 FrHgList 关联Calcullation,调用的保存基础数据的服务接口，无返回值。
-        if (input.FrHgList != null && input.FrHgList[0].CalculationID == Guid.Empty)
+        if (input.FrHgList != null && input.FrHgList.Count > 0 && input.FrHgList[0].CalculationID == Guid.Empty)
         {
             if (input.CalculationFloodRountingHydrographID == Guid.Empty || input.CalculationFloodRountingHydrographID == null)
             {

@@ -15,6 +15,7 @@ using Volo.Abp.Application.Services;
 using Sylavex.EngineeringService.Commons;
 using Sylavex.EngineeringService.CurveZavs;
 using Sylavex.EngineeringService.CurveZavs.Dtos;
+using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.ObjectMapping;
 using Sylavex.EngineeringService.ProfitingRegulations.Dtos;
@@ -52,6 +53,7 @@ public class ProfitingRegulationAppService(ICommonAppService commonAppService, I
     }
     public override async Task<ProfitingRegulationDto> GetAsync(Guid id)
     {
+        await CheckGetPolicyAsync().ConfigureAwait(false);
         var f = await _repository.FindAsync(id).ConfigureAwait(false);
         var item = f;
         if (item == null)
@@ -69,7 +71,7 @@ public class ProfitingRegulationAppService(ICommonAppService commonAppService, I
     {
         string modelName = "ProfitingRegulation";
         var dto = new ProfitingRegulationDto();
-        var file = files.Where(x => x.FileName.Contains(modelName)).FirstOrDefault();
+        var file = files.Where(x => x.FileName.Contains(modelName) && !x.FileName.Contains("ProfitingRegulationResult")).FirstOrDefault();
         if (file == null)
             return null;
         dto = ((List<object>)SylavexClassLibrary.ImportDataFromUploadTxt(file, dto.GetType().GetTypeInfo())).OfType<ProfitingRegulationDto>().FirstOrDefault();
@@ -99,6 +101,7 @@ public class ProfitingRegulationAppService(ICommonAppService commonAppService, I
     public async Task<ProfitingRegulationDto> CalById(Guid id)
     {
         ProfitingRegulationDto dto = await GetAsync(id).ConfigureAwait(false);
+        if (dto == null) throw new EntityNotFoundException(typeof(ProfitingRegulation), id);
         var model = ObjectMapper.Map<ProfitingRegulationDto, ProfitingRegulation>(dto);
         model.PrSub();
         dto = ObjectMapper.Map<ProfitingRegulation, ProfitingRegulationDto>(model);
@@ -113,6 +116,7 @@ public class ProfitingRegulationAppService(ICommonAppService commonAppService, I
     /// <returns>返回视图模型</returns>
     public async Task<ProfitingRegulationDto> SaveModelDtoAsync(ProfitingRegulationDto input,bool flagSaveas=false)
     {
+        await (flagSaveas || input.Id == System.Guid.Empty ? CheckCreatePolicyAsync() : CheckUpdatePolicyAsync()).ConfigureAwait(false);
         if (input.Calculation == null)
             input.Calculation = new CalculationDto();
         //如果是副本保存计算方案
@@ -129,7 +133,7 @@ public class ProfitingRegulationAppService(ICommonAppService commonAppService, I
         input.CalculationID = input.Calculation.Id;
 
         #region 判断特征曲线
-        if (input.PrrList != null)
+        if (input.PrrList != null && input.PrrList.Count > 0)
         {
 
             if (input.PrrList[0].CalculationID != System.Guid.Empty && !flagSaveas)

@@ -9,6 +9,7 @@ using System.Linq.Dynamic.Core;
 using System.Threading.Tasks;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
+using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Identity;
 using Microsoft.AspNetCore.Authorization;
@@ -78,6 +79,7 @@ namespace Sylavex.EngineeringService.StormDesignFloods
 
         public override async Task<StormDesignFloodDto> GetAsync(Guid id)
         {
+            await CheckGetPolicyAsync();
             var item = await _repository.FindAsync(id, true);
             if (item == null)
                 return null;
@@ -135,6 +137,7 @@ namespace Sylavex.EngineeringService.StormDesignFloods
         public async Task<StormDesignFloodDto> CalById(Guid id)
         {
             var dto = await GetAsync(id);
+            if (dto == null) throw new EntityNotFoundException(typeof(StormDesignFlood), id);
             var model = ObjectMapper.Map<StormDesignFloodDto, StormDesignFlood>(dto);
             model.QmListSub();
             dto = ObjectMapper.Map<StormDesignFlood, StormDesignFloodDto>(model);
@@ -143,6 +146,7 @@ namespace Sylavex.EngineeringService.StormDesignFloods
 
         public async Task<StormDesignFloodDto> SaveModelDtoAsync(StormDesignFloodDto input, bool flagSaveas = false)
         {
+            await (flagSaveas || input.Id == Guid.Empty ? CheckCreatePolicyAsync() : CheckUpdatePolicyAsync());
             if (input.Calculation == null)
                 input.Calculation = new CalculationDto();
             if (flagSaveas && input.CalculationID != null)
@@ -188,6 +192,7 @@ namespace Sylavex.EngineeringService.StormDesignFloods
 
         public override async Task<PagedResultDto<StormDesignFloodDto>> GetListAsync(GetInputDto input)
         {
+            await CheckGetListPolicyAsync();
             var query = await _repository.GetQueryableAsync();
             query = await FilterByCascadeIds(query, flagCascadeId);//自动过滤机构树、用户
             query = FilterByInputFilter(query, input.Filter);//格式:[{"id":"CalculationID","value":"0f2624b2-ac93-c219-b3bd-3a1fb150ddcf"}]
@@ -270,6 +275,7 @@ namespace Sylavex.EngineeringService.StormDesignFloods
 
         public async Task<PagedResultDto<StormDesignFloodDto>> PostList(List<CreateUpdateStormDesignFloodDto> input)
         {
+            await CheckCreatePolicyAsync();
             var items = ObjectMapper.Map<List<CreateUpdateStormDesignFloodDto>, List<StormDesignFlood>>(input);
             await _repository.InsertManyAsync(items);
             var itemDtos = ObjectMapper.Map<List<StormDesignFlood>, List<StormDesignFloodDto>>(items);
@@ -278,6 +284,7 @@ namespace Sylavex.EngineeringService.StormDesignFloods
 
         public async Task<PagedResultDto<StormDesignFloodDto>> PutList(List<StormDesignFloodDto> input, string changePropsString = null)
         {
+            await CheckUpdatePolicyAsync();
             List<StormDesignFlood> changeList = new List<StormDesignFlood>();
             if (changePropsString != null)
             {
@@ -316,6 +323,7 @@ namespace Sylavex.EngineeringService.StormDesignFloods
 
         public async Task<bool> DeleteList(List<StormDesignFloodDto> input)
         {
+            await CheckDeletePolicyAsync();
             var items = ObjectMapper.Map<List<StormDesignFloodDto>, List<StormDesignFlood>>(input);
             await _repository.DeleteManyAsync(items);
             return true;
@@ -332,6 +340,7 @@ namespace Sylavex.EngineeringService.StormDesignFloods
 
         public async Task<bool> DeleteDesignStormResult(Guid? id)
         {
+            await CheckDeletePolicyAsync();
             if (id == null)
                 return false;
             var dsr = await _designStormResultRepository.GetAsync((Guid)id);

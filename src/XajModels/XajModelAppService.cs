@@ -14,6 +14,7 @@ using Volo.Abp;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
 using Volo.Abp.Data;
+using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 
 namespace Sylavex.EngineeringService.XajModels
@@ -75,6 +76,7 @@ namespace Sylavex.EngineeringService.XajModels
         /// <returns></returns>
         public override async Task<XajModelDto> GetAsync(Guid id)
         {
+            await CheckGetPolicyAsync().ConfigureAwait(false);
             var item = await _repository.FindAsync(id).ConfigureAwait(false);
             if (item == null) { return null; }
 
@@ -85,8 +87,15 @@ namespace Sylavex.EngineeringService.XajModels
             //流域及子流域
             var watershedQuery = await _xajWatershedRepository.GetQueryableAsync().ConfigureAwait(false);
             // The top-level watershed is the row with no Pid, and sub-watersheds point to it
-            // through Pid. If no top-level row exists, the next line throws.
+            // through Pid. If no top-level row exists, nothing can be computed and the scheme is
+            // returned as stored.
             item.Watershed = watershedQuery.Where(x => x.CalculationID == item.CalculationXajWatershedID && x.Pid == null).FirstOrDefault();
+            if (item.Watershed == null)
+            {
+                var stored = ObjectMapper.Map<XajModel, XajModelDto>(item);
+                stored.Calculation = await _commonAppService.GetCalculation(item.CalculationID).ConfigureAwait(false);
+                return stored;
+            }
             item.Watershed.SubWatershedList = watershedQuery.Where(x => x.CalculationID == item.CalculationXajWatershedID && x.Pid == item.Watershed.Id).OrderBy(x => x.Name).ToList();
 
             //BasinP、BasinE
@@ -130,7 +139,7 @@ namespace Sylavex.EngineeringService.XajModels
             // rainfall station j. The step count comes from the first station's list, so every
             // station is expected to have the same number of records. For example, 3 stations with
             // 10 records each give P[10,3].
-            int nz = item.RainfallLists[0].Count;
+            int nz = item.RainfallLists.Count > 0 ? item.RainfallLists[0].Count : 0;
             int nP = item.RainfallLists.Count;
             item.P = new double[nz, nP];
             for (int i = 0; i < nz; i++)
@@ -143,7 +152,7 @@ namespace Sylavex.EngineeringService.XajModels
 
             // EM uses the same layout as P: time step by evaporation station, with its row count
             // taken from the first station's list.
-            int nzE = item.EvaporateLists[0].Count;
+            int nzE = item.EvaporateLists.Count > 0 ? item.EvaporateLists[0].Count : 0;
             int nE = item.EvaporateLists.Count;
             item.EM = new double[nzE, nE];
             for (int i = 0; i < nzE; i++)
@@ -240,6 +249,7 @@ namespace Sylavex.EngineeringService.XajModels
             // This reads through the override above, which loads the parameters, rainfall,
             // evaporation and weights that the computation needs.
             var dto = await GetAsync(id).ConfigureAwait(false);
+            if (dto == null) throw new EntityNotFoundException(typeof(XajModel), id);
             var model = ObjectMapper.Map<XajModelDto, XajModel>(dto);
             model.Calculate();
             dto = ObjectMapper.Map<XajModel, XajModelDto>(model);
@@ -373,7 +383,7 @@ namespace Sylavex.EngineeringService.XajModels
                             BasinName = "Sub" + j.ToString(),
                             RsWaterObjectCode = item.Watershed.WaterObjectCode,
                             PeWaterObjectCode = "EM" + i.ToString(),
-                            FlagRainfall = true,
+                            FlagRainfall = false,
                             Rate = item.Watershed.RateEvaporationStationArr[j, i]
                         };
                         bpeList.Add(bpe);
@@ -425,6 +435,7 @@ namespace Sylavex.EngineeringService.XajModels
         /// <returns></returns>
         public async Task<XajModelDto> SaveModelDtoAsync(XajModelDto input, bool flagSaveas = false)
         {
+            await (flagSaveas || input.Id == Guid.Empty ? CheckCreatePolicyAsync() : CheckUpdatePolicyAsync()).ConfigureAwait(false);
             // Calculation is created if absent, so a new scheme always gets a calculation record.
             // In save-as mode, clearing the Id and adding a suffix to the name makes
             // SaveCalculation create a copy instead of updating.
@@ -456,7 +467,7 @@ namespace Sylavex.EngineeringService.XajModels
                 input.Parameter.CalculationID = input.CalculationXajParameterID;
                 if (input.Parameter.Id == Guid.Empty)
                 {
-                    await _xajParameterRepository.InsertAsync(ObjectMapper.Map<XajParameterDto, XajParameter>(input.Parameter)).ConfigureAwait(false);
+                    input.Parameter.Id = (await _xajParameterRepository.InsertAsync(ObjectMapper.Map<XajParameterDto, XajParameter>(input.Parameter)).ConfigureAwait(false)).Id;
                 }
                 else
                 {
@@ -465,7 +476,7 @@ namespace Sylavex.EngineeringService.XajModels
                 }
             }
             //处理Rainfall
-            if (input.RainfallLists != null && input.RainfallLists[0][0].CalculationID != null && input.RainfallLists[0][0].CalculationID != Guid.Empty)
+            if (input.RainfallLists != null && input.RainfallLists.Count > 0 && input.RainfallLists[0][0].CalculationID != null && input.RainfallLists[0][0].CalculationID != Guid.Empty)
             {
                 if (flagSaveas || input.CalculationXajRainfallID == null || input.CalculationXajRainfallID == Guid.Empty)
                 {
@@ -474,6 +485,10 @@ namespace Sylavex.EngineeringService.XajModels
                     caldto.CalculationType = nameof(XajRainfall);
                     var calitem = await _commonAppService.SaveCalculation(caldto).ConfigureAwait(false);
                     input.CalculationXajRainfallID = calitem.Id;
+                }
+                else
+                {
+                    await _xajRainfallRepository.DeleteManyAsync(await _xajRainfallRepository.GetListAsync(x => x.CalculationID == input.CalculationXajRainfallID).ConfigureAwait(false)).ConfigureAwait(false);
                 }
                 List<XajRainfallDto> rList = new List<XajRainfallDto>();
                 foreach (var list in input.RainfallLists)
@@ -490,7 +505,7 @@ namespace Sylavex.EngineeringService.XajModels
             }
 
             //处理Evaporate
-            if (input.EvaporateLists != null && input.EvaporateLists[0][0].CalculationID != null && input.EvaporateLists[0][0].CalculationID != Guid.Empty)
+            if (input.EvaporateLists != null && input.EvaporateLists.Count > 0 && input.EvaporateLists[0][0].CalculationID != null && input.EvaporateLists[0][0].CalculationID != Guid.Empty)
             {
                 if (flagSaveas || input.CalculationXajEvaporateID == null || input.CalculationXajEvaporateID == Guid.Empty)
                 {
@@ -499,6 +514,10 @@ namespace Sylavex.EngineeringService.XajModels
                     caldto.CalculationType = nameof(XajEvaporate);
                     var calitem = await _commonAppService.SaveCalculation(caldto).ConfigureAwait(false);
                     input.CalculationXajEvaporateID = calitem.Id;
+                }
+                else
+                {
+                    await _xajEvaporateRepository.DeleteManyAsync(await _xajEvaporateRepository.GetListAsync(x => x.CalculationID == input.CalculationXajEvaporateID).ConfigureAwait(false)).ConfigureAwait(false);
                 }
                 List<XajEvaporateDto> eList = new List<XajEvaporateDto>();
                 foreach (var list in input.EvaporateLists)
@@ -523,6 +542,10 @@ namespace Sylavex.EngineeringService.XajModels
                     var calitem = await _commonAppService.SaveCalculation(caldto).ConfigureAwait(false);
                     input.CalculationXajWatershedID = calitem.Id;
                 }
+                else
+                {
+                    await _xajWatershedRepository.DeleteManyAsync(await _xajWatershedRepository.GetListAsync(x => x.CalculationID == input.CalculationXajWatershedID).ConfigureAwait(false)).ConfigureAwait(false);
+                }
                 input.Watershed.CalculationID = input.CalculationXajWatershedID;
                 // The parent watershed is inserted first because its generated Id becomes the Pid
                 // of each sub-watershed.
@@ -544,7 +567,7 @@ namespace Sylavex.EngineeringService.XajModels
 
             //处理BasinPAndE
             //BasinP
-            if (input.BasinPLists != null && input.BasinPLists[0][0].CalculationID != null && input.BasinPLists[0][0].CalculationID != Guid.Empty)
+            if (input.BasinPLists != null && input.BasinPLists.Count > 0 && input.BasinPLists[0][0].CalculationID != null && input.BasinPLists[0][0].CalculationID != Guid.Empty)
             {
                 // The BasinP block allocates the shared BasinPAndE group ID. The BasinE block
                 // below reuses that ID and does not allocate its own.
@@ -555,6 +578,10 @@ namespace Sylavex.EngineeringService.XajModels
                     caldto.CalculationType = nameof(XajBasinPAndE);
                     var calitem = await _commonAppService.SaveCalculation(caldto).ConfigureAwait(false);
                     input.CalculationXajBasinPAndEID = calitem.Id;
+                }
+                else
+                {
+                    await _xajBasinPAndERepository.DeleteManyAsync(await _xajBasinPAndERepository.GetListAsync(x => x.CalculationID == input.CalculationXajBasinPAndEID && x.FlagRainfall).ConfigureAwait(false)).ConfigureAwait(false);
                 }
 
                 List<XajBasinPAndEDto> dtoList = new List<XajBasinPAndEDto>();
@@ -572,8 +599,12 @@ namespace Sylavex.EngineeringService.XajModels
                 await _xajBasinPAndERepository.InsertManyAsync(ObjectMapper.Map<List<XajBasinPAndEDto>, List<XajBasinPAndE>>(dtoList)).ConfigureAwait(false);
             }
             //BasinE
-            if (input.BasinEmLists != null && input.BasinEmLists[0][0].CalculationID != null && input.BasinEmLists[0][0].CalculationID != Guid.Empty)
+            if (input.BasinEmLists != null && input.BasinEmLists.Count > 0 && input.BasinEmLists[0][0].CalculationID != null && input.BasinEmLists[0][0].CalculationID != Guid.Empty)
             {
+                if (!flagSaveas && input.CalculationXajBasinPAndEID != null)
+                {
+                    await _xajBasinPAndERepository.DeleteManyAsync(await _xajBasinPAndERepository.GetListAsync(x => x.CalculationID == input.CalculationXajBasinPAndEID && !x.FlagRainfall).ConfigureAwait(false)).ConfigureAwait(false);
+                }
                 List<XajBasinPAndEDto> dtoList = new List<XajBasinPAndEDto>();
                 foreach (var list in input.BasinEmLists)
                 {
@@ -613,6 +644,7 @@ namespace Sylavex.EngineeringService.XajModels
         /// <returns></returns>
         public async Task<int> DeleteR()
         {
+            await CheckDeletePolicyAsync().ConfigureAwait(false);
             int num = 0;
             int count = 0;
             // Soft-delete filtering is turned off so that records already soft-deleted are also
@@ -626,10 +658,10 @@ namespace Sylavex.EngineeringService.XajModels
                 {
                     list.Add(item);
                     num++;
-                    // The loop stops once the counter passes 5000, which limits how many rows are
+                    // The loop stops once the counter reaches 5000, which limits how many rows are
                     // removed in one call. Callers repeat until the returned remainder reaches
                     // zero or below.
-                    if (num > 5000)
+                    if (num >= 5000)
                     {
                         break;
                     }

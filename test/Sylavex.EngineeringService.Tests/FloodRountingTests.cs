@@ -85,9 +85,9 @@ public class FloodRountingTests(AppFixture app)
     [Fact]
     public void Import_reads_the_five_files()
     {
-        var files = new List<IFormFile> { AppFixture.File("FloodRounting.txt", "StartLevel\n101.5"), ZvFile(), ZqFile(),
+        var files = new List<IFormFile> { ZvFile(), ZqFile(), // the scheme's file last: not taken for a list file
             AppFixture.File("FloodRountingHydrograph.txt", "Rksj\tInflow\n2023-06-01 00:00\t10\n2023-06-01 01:00\t20"),
-            AppFixture.File("FloodRountingProcess.txt", "Rksj\tOutflow\tWaterLevel\n2023-06-01 00:00\t5\t100.2") };
+            AppFixture.File("FloodRountingProcess.txt", "Rksj\tOutflow\tWaterLevel\n2023-06-01 00:00\t5\t100.2"), AppFixture.File("FloodRounting.txt", "StartLevel\n101.5") };
         var dto = app.Call<FloodRountingAppService, FloodRountingDto>(s => s.ImportFromUpload(files));
         Assert.Equal((101.5, 11, 11), (dto.StartLevel, dto.FrZvList.Count, dto.FrZqList.Count));
         Assert.Equal(new[] { 10.0, 20 }, dto.FrHgList.Select(x => x.Inflow));
@@ -109,6 +109,12 @@ public class FloodRountingTests(AppFixture app)
         }
         var byId = await Fr(s => s.CalById(copy.Id));
         Assert.Equal(Cal(Scheme()).FrResult.MaxWaterLevel, byId.FrResult.MaxWaterLevel);
+        var noHg = Scheme();
+        noHg.FrHgList = new();
+        Assert.Empty((await Fr(async s => await s.GetAsync((await s.SaveModelDtoAsync(noHg)).Id))).FrHgList);
+        await app.Refused<FloodRountingAppService>(s => s.GetAsync(saved.Id));
+        await app.Refused<FloodRountingAppService>(s => s.SaveModelDtoAsync(loaded));
+        await app.Refused<FloodRountingAppService>(s => s.SaveModelDtoAsync(Scheme()));
     }
 
     [Fact]

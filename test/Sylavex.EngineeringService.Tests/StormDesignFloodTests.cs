@@ -87,6 +87,8 @@ public class StormDesignFloodTests(AppFixture app)
         Assert.Equal(20, (await Run(s => s.GetAsync(saved.Id))).F);
         var byId = await Run(s => s.CalById(copy.Id));
         Assert.Equal(Cal(Scheme()).QmList[5].Qm * Math.Pow(2, 0.84), byId.QmList[5].Qm, 0.01); // Q ∝ F^0.84
+        await app.Refused<StormDesignFloodAppService>(s => s.GetAsync(saved.Id));
+        await app.Refused<StormDesignFloodAppService>(s => s.SaveModelDtoAsync(Scheme()));
     }
 
     [Fact]
@@ -115,6 +117,7 @@ public class StormDesignFloodTests(AppFixture app)
         Assert.Equal(all.Select(x => x.F).OrderDescending(), all.Select(x => x.F));
         Assert.Equal(a.Id, Assert.Single((await Run(s => s.GetListSelectAsync(f))).Items).Id);
         Assert.Equal(10, Assert.Single((await Run(s => s.GetListTableAsync(f))).Items).F);
+        await app.Refused<StormDesignFloodAppService>(s => s.GetListSelectAsync(f));
     }
 
     [Fact]
@@ -123,6 +126,9 @@ public class StormDesignFloodTests(AppFixture app)
         var dto = Assert.Single((await Run(s => s.PostList(new() { new() { CalculationID = Guid.NewGuid(), F = 5 } }))).Items);
         dto.F = 6;
         dto.L = 3;
+        await app.Refused<StormDesignFloodAppService>(s => s.PostList(new() { new() { F = 5 } }));
+        await app.Refused<StormDesignFloodAppService>(s => s.PutList(new() { dto }, "F"));
+        await app.Refused<StormDesignFloodAppService>(s => s.DeleteList(new() { dto }));
         await Run(s => s.PutList(new() { dto }, "F"));
         var got = await Run(s => s.GetAsync(dto.Id));
         Assert.Equal((6.0, 0.0), (got.F, got.L)); // only F changed
@@ -135,6 +141,7 @@ public class StormDesignFloodTests(AppFixture app)
         var saved = await Run(s => s.SaveModelDtoAsync(Scheme()));
         var dsrId = (await Run(s => s.GetAsync(saved.Id))).DesignStormResult.Id;
         Assert.False(await Run(s => s.DeleteDesignStormResult(null)));
+        await app.Refused<StormDesignFloodAppService>(s => s.DeleteDesignStormResult(dsrId));
         Assert.True(await Run(s => s.DeleteDesignStormResult(dsrId)));
         Assert.Null((await Run(s => s.GetAsync(saved.Id))).DesignStormResult);
     }

@@ -86,6 +86,20 @@ public class XajModelTests(AppFixture app)
         Assert.NotEqual(calId, copy.CalculationID);
         Assert.NotEqual(rainId, copy.CalculationXajRainfallID);
         Assert.Equal(init.Q, (await Xaj(s => s.GetAsync(copy.Id))).Q, (a, b) => Math.Abs(a - b) < 1e-9);
+        dto.Parameter.WM = 180;
+        await Xaj(s => s.SaveModelDtoAsync(dto)); // the copy saved again with its lists: they replace the stored ones
+        var resaved = await Xaj(s => s.GetAsync(copy.Id));
+        Assert.Equal(init.P, resaved.P);
+        Assert.Equal(180, resaved.Parameter.WM);
+
+        var bare = await Xaj(async s => await s.SaveModelDtoAsync(await s.InitAsync())); // stores no inputs
+        Assert.Empty((await Xaj(s => s.CalById(bare.Id))).Q);
+        var dry = Scheme(init);
+        (dry.RainfallLists, dry.EvaporateLists) = (null, null);
+        Assert.Empty((await Xaj(async s => await s.GetAsync((await s.SaveModelDtoAsync(dry)).Id))).Q);
+        await app.Refused<XajModelAppService>(s => s.GetAsync(saved.Id));
+        await app.Refused<XajModelAppService>(s => s.SaveModelDtoAsync(saved));
+        await app.Refused<XajModelAppService>(s => s.DeleteR());
     }
 
     [Fact]
@@ -108,7 +122,7 @@ public class XajModelTests(AppFixture app)
     }
 
     [Fact]
-    public async Task DeleteR_removes_5001_rainfall_rows_a_call_soft_deleted_ones_included()
+    public async Task DeleteR_removes_5000_rainfall_rows_a_call_soft_deleted_ones_included()
     {
         Task<int> DeleteR() => app.Run<XajModelAppService, int>(s => s.DeleteR());
         while (await DeleteR() > 0) { }
@@ -117,7 +131,7 @@ public class XajModelTests(AppFixture app)
             await r.InsertManyAsync(Enumerable.Range(0, 5003).Select(i => new XajRainfall { P = i, IsDeleted = i == 0 }));
             return 0;
         });
-        Assert.Equal(2, await DeleteR()); // 5003 counted with the soft-deleted one, 5001 removed
+        Assert.Equal(3, await DeleteR()); // 5003 counted with the soft-deleted one, 5000 removed
         Assert.Equal(0, await DeleteR());
         Assert.Equal(0, await app.Run<IServiceProvider, int>(async sp =>
         {
