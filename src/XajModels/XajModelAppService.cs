@@ -261,9 +261,6 @@ namespace Sylavex.EngineeringService.XajModels
         /// <returns></returns>
         public async Task<XajModelDto> InitAsync()
         {
-            //查询条件
-            var query = await _repository.GetQueryableAsync().ConfigureAwait(false);
-
             //默认参数查询条件
             var parameterQuery = await _xajParameterRepository.GetQueryableAsync().ConfigureAwait(false);
 
@@ -319,13 +316,13 @@ namespace Sylavex.EngineeringService.XajModels
                     var emList = new List<XajEvaporate>();
                     for (int j = 0; j < item.EM.GetLength(0); j++)
                     {
-                        var rainfall = new XajEvaporate()
+                        var evaporate = new XajEvaporate()
                         {
                             EM = item.EM[j, i],
                             WaterObjectCode = "EM" + i.ToString(),
                             Dt = j * 24
                         };
-                        emList.Add(rainfall);
+                        emList.Add(evaporate);
                     }
 
                     item.EvaporateLists.Add(emList);
@@ -418,13 +415,13 @@ namespace Sylavex.EngineeringService.XajModels
                 };
                 item.SfrgList.Add(sfrg);
             }
-            var input = ObjectMapper.Map<XajModel, XajModelDto>(item);
-            input.BasinEmLists = null;
-            input.BasinPLists = null;
-            input.EvaporateLists = null;
-            input.RainfallLists = null;
-            input.Watershed = null;
-            return input;
+            var dto = ObjectMapper.Map<XajModel, XajModelDto>(item);
+            dto.BasinEmLists = null;
+            dto.BasinPLists = null;
+            dto.EvaporateLists = null;
+            dto.RainfallLists = null;
+            dto.Watershed = null;
+            return dto;
         }
 
         /// <summary>
@@ -556,13 +553,9 @@ namespace Sylavex.EngineeringService.XajModels
                     sub.Pid = result.Id;
                 }
                 await _xajWatershedRepository.InsertManyAsync(ObjectMapper.Map<List<XajWatershedDto>, List<XajWatershed>>(input.Watershed.SubWatershedList)).ConfigureAwait(false);
-
-                var watershedaQuery = await _xajWatershedRepository.GetQueryableAsync().ConfigureAwait(false);
-
             }
             //查询Watershed
             var watershedQuery = await _xajWatershedRepository.GetQueryableAsync().ConfigureAwait(false);
-            int count = watershedQuery.Count();
             watershedQuery = watershedQuery.Where(x => x.CalculationID == input.CalculationXajWatershedID);
 
             //处理BasinPAndE
@@ -680,8 +673,7 @@ namespace Sylavex.EngineeringService.XajModels
         {
             // The file is read line by line in a fixed order, and the blank reads skip separator
             // lines. Adding or removing a line shifts every value after it.
-            string readfile = "data" + "/" + "parameter.txt";
-            string filepath = (Path.Combine(readfile));
+            string filepath = Path.Combine("data", "parameter.txt");
             using (StreamReader sr = new StreamReader(filepath))
             {
                 // double.Parse uses the current culture, so the decimal separator in the file must
@@ -711,8 +703,7 @@ namespace Sylavex.EngineeringService.XajModels
 
         private double StateReadFromFile(XajState state)
         {
-            string readfile = "data" + "/" + "time.txt";
-            string filepath = (Path.Combine(readfile));
+            string filepath = Path.Combine("data", "time.txt");
             using (StreamReader sr = new StreamReader(filepath))
             {
                 state.Dt = double.Parse(sr.ReadLine());
@@ -763,8 +754,7 @@ namespace Sylavex.EngineeringService.XajModels
 
         private void WatershedReadFromFile(XajWatershed watershed)
         {
-            string readfile = "data" + "/" + "watershed.txt";
-            string filepath = (Path.Combine(readfile));
+            string filepath = Path.Combine("data", "watershed.txt");
             using (StreamReader sr = new StreamReader(filepath))
             {
                 // The layout is: name, total area, then the rainfall station, evaporation station
@@ -777,40 +767,40 @@ namespace Sylavex.EngineeringService.XajModels
                 watershed.NumEvaporationStation = int.Parse(sr.ReadLine());
                 watershed.NumSubWatershed = int.Parse(sr.ReadLine());
                 watershed.AreaSubWatershedArr = new double[watershed.NumSubWatershed];
-                string[] strH = sr.ReadLine().Split('\t');
+                string[] words = sr.ReadLine().Split('\t');
                 for (int j = 0; j < watershed.NumSubWatershed; j++)
                 {
-                    watershed.AreaSubWatershedArr[j] = double.Parse(strH[j]);
+                    watershed.AreaSubWatershedArr[j] = double.Parse(words[j]);
                 }
                 watershed.RateRainfallStationArr = new double[watershed.NumSubWatershed, watershed.NumRainfallStation];
                 for (int i = 0; i < watershed.NumSubWatershed; i++)
                 {
-                    strH = sr.ReadLine().Split('\t');
+                    words = sr.ReadLine().Split('\t');
                     for (int j = 0; j < watershed.NumRainfallStation; j++)
                     {
-                        watershed.RateRainfallStationArr[i, j] = double.Parse(strH[j]);
+                        watershed.RateRainfallStationArr[i, j] = double.Parse(words[j]);
                     }
                 }
                 watershed.RateEvaporationStationArr = new double[watershed.NumSubWatershed, watershed.NumEvaporationStation];
                 for (int i = 0; i < watershed.NumSubWatershed; i++)
                 {
-                    strH = sr.ReadLine().Split('\t');
+                    words = sr.ReadLine().Split('\t');
                     for (int j = 0; j < watershed.NumEvaporationStation; j++)
                     {
-                        watershed.RateEvaporationStationArr[i, j] = double.Parse(strH[j]);
+                        watershed.RateEvaporationStationArr[i, j] = double.Parse(words[j]);
                     }
                 }
                 watershed.NameRainfallStationArr = new string[watershed.NumRainfallStation];
-                strH = sr.ReadLine().Split('\t');
+                words = sr.ReadLine().Split('\t');
                 for (int j = 0; j < watershed.NumRainfallStation; j++)
                 {
-                    watershed.NameRainfallStationArr[j] = strH[j];
+                    watershed.NameRainfallStationArr[j] = words[j];
                 }
                 watershed.NameEvaporationStationArr = new string[watershed.NumEvaporationStation];
-                strH = sr.ReadLine().Split('\t');
+                words = sr.ReadLine().Split('\t');
                 for (int j = 0; j < watershed.NumEvaporationStation; j++)
                 {
-                    watershed.NameEvaporationStationArr[j] = strH[j];
+                    watershed.NameEvaporationStationArr[j] = words[j];
                 }
             }
 
