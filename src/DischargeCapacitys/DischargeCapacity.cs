@@ -30,7 +30,7 @@ public class DischargeCapacity : FullAuditedAggregateRoot<Guid>
     /// <summary>
     /// Z–Q curve from the crest to ZMax by ZStep (ZMax included).
     /// </summary>
-    public void DcCruveZqSub()
+    public void DcCurveZqSub()
     {
         CurveZqList = new List<CurveZq>();
         if (ZStep <= 0) return;

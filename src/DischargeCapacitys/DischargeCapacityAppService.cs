@@ -68,8 +68,7 @@ public class DischargeCapacityAppService : CrudAppService<
         //子项
         item.CurveZqList = (await _curveZqRepository.GetListAsync(x => x.CalculationID == item.CalculationCurveZqID)).OrderBy(x=>x.Z).ToList();
         var dto = ObjectMapper.Map<DischargeCapacity, DischargeCapacityDto>(item);
-        var calculation = await _commonAppService.GetCalculation(item.CalculationID);
-        dto.Calculation = calculation;
+        dto.Calculation = await _commonAppService.GetCalculation(item.CalculationID);
 
         return dto;
     }
@@ -110,7 +109,7 @@ public class DischargeCapacityAppService : CrudAppService<
     {
         //计算
         var model = ObjectMapper.Map<DischargeCapacityDto, DischargeCapacity>(dto);
-        model.DcCruveZqSub();
+        model.DcCurveZqSub();
         dto = ObjectMapper.Map<DischargeCapacity, DischargeCapacityDto>(model);
         return dto;
     }
@@ -126,7 +125,7 @@ public class DischargeCapacityAppService : CrudAppService<
         if (dto == null) throw new EntityNotFoundException(typeof(DischargeCapacity), id);
 
         var model = ObjectMapper.Map<DischargeCapacityDto, DischargeCapacity>(dto);
-        model.DcCruveZqSub();
+        model.DcCurveZqSub();
         dto = ObjectMapper.Map<DischargeCapacity, DischargeCapacityDto>(model);
         return dto;
     }
