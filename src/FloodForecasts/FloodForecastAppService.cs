@@ -72,8 +72,7 @@ public class FloodForecastAppService : CrudAppService<
 
         // The curves are not stored on the forecast row. They are loaded separately below by their
         // own calculation ids and ordered by water level Z, ascending.
-        var f = await _repository.FindAsync(id, true);
-        var item = f;
+        var item = await _repository.FindAsync(id, true);
         if (item == null) return null;
 
         item.FrZvList = (await _curveZavRepository.GetListAsync(x => x.CalculationID == item.CalculationCurveZavID))!.OrderBy(x => x.Z).ToList();
@@ -164,7 +163,6 @@ public class FloodForecastAppService : CrudAppService<
             await CheckUpdatePolicyAsync();
         }
 
-        var saveasId = Guid.Empty;
         if (input.Calculation == null) input.Calculation = new Calculations.Dtos.CalculationDto();
 
         // A save-as of a scheme that already has a calculation clears the calculation Id, so
@@ -198,7 +196,7 @@ public class FloodForecastAppService : CrudAppService<
             }
             // Every point is stamped with the curve's calculation id, which is the key GetAsync
             // later uses to load this curve.
-            foreach (var zq in input.FrZvList) zq.CalculationID = input.CalculationCurveZavID;
+            foreach (var zv in input.FrZvList) zv.CalculationID = input.CalculationCurveZavID;
             await _curveZavRepository.InsertManyAsync(ObjectMapper.Map<List<CurveZavDto>, List<CurveZav>>(input.FrZvList), false);
 
         }

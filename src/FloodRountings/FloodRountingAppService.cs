@@ -183,8 +183,7 @@ public class FloodRountingAppService : CrudAppService<
         }
         input.Calculation.CalculationLabel = "调洪演算";
         input.Calculation.CalculationType = "FloodRounting";
-        var item = await _commonAppService.SaveCalculation(input.Calculation);
-        input.Calculation = item;
+        input.Calculation = await _commonAppService.SaveCalculation(input.Calculation);
         input.CalculationID = input.Calculation.Id;
 
         // 添加 FrZvList 关联Calcullation,调用的保存基础数据的服务接口，无返回值。
@@ -199,7 +198,7 @@ public class FloodRountingAppService : CrudAppService<
                 var calitem = await _commonAppService.SaveCalculation(caldto);
                 input.CalculationCurveZavID = calitem.Id;
             }
-            foreach (var zq in input.FrZvList) zq.CalculationID = input.CalculationCurveZavID;
+            foreach (var zv in input.FrZvList) zv.CalculationID = input.CalculationCurveZavID;
             await _curveZavRepository.InsertManyAsync(ObjectMapper.Map<List<CurveZavDto>, List<CurveZav>>(input.FrZvList));
         }
         // 添加 FrZqList 关联Calcullation,调用的保存基础数据的服务接口，无返回值。
@@ -229,7 +228,7 @@ public class FloodRountingAppService : CrudAppService<
                 var calitem = await _commonAppService.SaveCalculation(caldto);
                 input.CalculationFloodRountingHydrographID = calitem.Id;
             }
-            foreach (var zq in input.FrHgList) zq.CalculationID = input.CalculationFloodRountingHydrographID;
+            foreach (var hg in input.FrHgList) hg.CalculationID = input.CalculationFloodRountingHydrographID;
             await _frHydrographRepository.InsertManyAsync(ObjectMapper.Map<List<FloodRountingHydrographDto>, List<FloodRountingHydrograph>>(input.FrHgList));
         }
 

@@ -54,8 +54,7 @@ public class ProfitingRegulationAppService(ICommonAppService commonAppService, I
     public override async Task<ProfitingRegulationDto> GetAsync(Guid id)
     {
         await CheckGetPolicyAsync().ConfigureAwait(false);
-        var f = await _repository.FindAsync(id).ConfigureAwait(false);
-        var item = f;
+        var item = await _repository.FindAsync(id).ConfigureAwait(false);
         if (item == null)
             return null;
 
@@ -74,17 +73,17 @@ public class ProfitingRegulationAppService(ICommonAppService commonAppService, I
         var file = files.Where(x => x.FileName.Contains(modelName) && !x.FileName.Contains("ProfitingRegulationResult")).FirstOrDefault();
         if (file == null)
             return null;
-        dto = ((List<object>)SylavexClassLibrary.ImportDataFromUploadTxt(file, dto.GetType().GetTypeInfo())).OfType<ProfitingRegulationDto>().FirstOrDefault();
+        dto = SylavexClassLibrary.ImportDataFromUploadTxt(file, dto.GetType().GetTypeInfo()).OfType<ProfitingRegulationDto>().FirstOrDefault();
         if (dto == null)
             return null;
         string CalculationType = "ProfitingRegulationResult";
         file = files.Where(x => x.FileName.Contains(CalculationType)).FirstOrDefault();
         if (file != null)
-            dto.PrrList = ((List<object>)SylavexClassLibrary.ImportDataFromUploadTxt(file, typeof(ProfitingRegulationResultDto).GetTypeInfo())).OfType<ProfitingRegulationResultDto>().ToList();
+            dto.PrrList = SylavexClassLibrary.ImportDataFromUploadTxt(file, typeof(ProfitingRegulationResultDto).GetTypeInfo()).OfType<ProfitingRegulationResultDto>().ToList();
         CalculationType = "CurveZav";
         file = files.Where(x => x.FileName.Contains(CalculationType)).FirstOrDefault();
         if (file != null)
-            dto.ZavList = ((List<object>)SylavexClassLibrary.ImportDataFromUploadTxt(file, typeof(CurveZavDto).GetTypeInfo())).OfType<CurveZavDto>().ToList();
+            dto.ZavList = SylavexClassLibrary.ImportDataFromUploadTxt(file, typeof(CurveZavDto).GetTypeInfo()).OfType<CurveZavDto>().ToList();
         var item = base.ObjectMapper.Map<ProfitingRegulationDto, ProfitingRegulation>(dto);
         dto = base.ObjectMapper.Map<ProfitingRegulation, ProfitingRegulationDto>(item);
 
