@@ -100,7 +100,7 @@ namespace Sylavex.EngineeringService.EarthRockDamCrestElevations
             if(file == null) return null;
             else
             {
-                newItem=  ((List<object>)SylavexClassLibrary.ImportDataFromUploadTxt(file, newItem.GetType().GetTypeInfo()))
+                newItem=  SylavexClassLibrary.ImportDataFromUploadTxt(file, newItem.GetType().GetTypeInfo())
               .OfType<EarthRockDamCrestElevationDto>() .FirstOrDefault();  
                 if (newItem == null) return null;
                 else

@@ -119,12 +119,12 @@ namespace Sylavex.EngineeringService.PenstockDesigns
 
 		public async Task<ExposedPenstockDto> CalById(Guid id)
 		{
-			var g = await GetAsync(id).ConfigureAwait(false);
-			if (g == null) throw new EntityNotFoundException(typeof(ExposedPenstock), id);
-			var model = base.ObjectMapper.Map<ExposedPenstockDto, ExposedPenstock>(g);
+			var dto = await GetAsync(id).ConfigureAwait(false);
+			if (dto == null) throw new EntityNotFoundException(typeof(ExposedPenstock), id);
+			var model = base.ObjectMapper.Map<ExposedPenstockDto, ExposedPenstock>(dto);
 			model.SpdSub();
 
-			var dto = base.ObjectMapper.Map<ExposedPenstock, ExposedPenstockDto>(model);
+			dto = base.ObjectMapper.Map<ExposedPenstock, ExposedPenstockDto>(model);
 
 
 			return dto;

@@ -63,15 +63,15 @@ namespace Sylavex.EngineeringService.SideChannelSurfaces
         public SideChannelSurfaceDto ImportFromUpload(List<IFormFile> files)
         {
             string modelName = "SideChannelSurface";
-            var dtoType = new SideChannelSurfaceDto();
+            var dto = new SideChannelSurfaceDto();
             var fileModel = files.Where(x => x.FileName.Contains(modelName)).FirstOrDefault( );
             if (fileModel == null) return null;
-            var models = SylavexClassLibrary.ImportDataFromUploadTxt(fileModel, dtoType.GetType().GetTypeInfo());
-            dtoType = models.OfType<SideChannelSurfaceDto>().FirstOrDefault();
-            if (dtoType == null) return null;
-            var model = this.ObjectMapper.Map<SideChannelSurfaceDto, SideChannelSurface>(dtoType);
-            dtoType = ObjectMapper.Map<SideChannelSurface, SideChannelSurfaceDto>(model);
-            return dtoType;
+            var models = SylavexClassLibrary.ImportDataFromUploadTxt(fileModel, dto.GetType().GetTypeInfo());
+            dto = models.OfType<SideChannelSurfaceDto>().FirstOrDefault();
+            if (dto == null) return null;
+            var model = this.ObjectMapper.Map<SideChannelSurfaceDto, SideChannelSurface>(dto);
+            dto = ObjectMapper.Map<SideChannelSurface, SideChannelSurfaceDto>(model);
+            return dto;
         }
 
         public ActionResult<SideChannelSurfaceDto> Cal(SideChannelSurfaceDto dto)

@@ -66,17 +66,17 @@ namespace Sylavex.EngineeringService.SluiceHydraulics
         public SluiceHydraulicDto ImportFromUpload(List<IFormFile> files)
         {
             string modelName = "SluiceHydraulic";
-            SluiceHydraulicDto model = new SluiceHydraulicDto();
+            SluiceHydraulicDto dto = new SluiceHydraulicDto();
             IFormFile file = files.Where(x => x.FileName.Contains(modelName)).FirstOrDefault();
             if (file == null) return null;
 
-            model = SylavexClassLibrary.ImportDataFromUploadTxt(file, model.GetType().GetTypeInfo()).OfType<SluiceHydraulicDto>().FirstOrDefault();
-            if (model == null) return null;
+            dto = SylavexClassLibrary.ImportDataFromUploadTxt(file, dto.GetType().GetTypeInfo()).OfType<SluiceHydraulicDto>().FirstOrDefault();
+            if (dto == null) return null;
 
-            var m = ObjectMapper.Map<SluiceHydraulicDto, SluiceHydraulic>(model);
-            model = ObjectMapper.Map<SluiceHydraulic, SluiceHydraulicDto>(m);
+            var model = ObjectMapper.Map<SluiceHydraulicDto, SluiceHydraulic>(dto);
+            dto = ObjectMapper.Map<SluiceHydraulic, SluiceHydraulicDto>(model);
 
-            return model;
+            return dto;
         }
 
         public ActionResult<SluiceHydraulicDto> Cal(SluiceHydraulicDto dto)

@@ -61,19 +61,19 @@ namespace Sylavex.EngineeringService.SluiceSeepages
 
         public  SluiceSeepageDto ImportFromUpload(List<IFormFile> files)
         {
-            var model = new SluiceSeepageDto();
+            var dto = new SluiceSeepageDto();
             var modelName = "SluiceSeepage";
             var file = files.Where(x => x.FileName.Contains(modelName)).FirstOrDefault();
 
             if (file == null) return null;
             {
-                var models = SylavexClassLibrary.ImportDataFromUploadTxt(file, model.GetType().GetTypeInfo()).OfType<SluiceSeepageDto>().ToList();
-                model = models.FirstOrDefault();
-                if (model == null) return null;
-                var en = ObjectMapper.Map<SluiceSeepageDto, SluiceSeepage>(model);
-                model  = ObjectMapper.Map<SluiceSeepage, SluiceSeepageDto>(en);
+                var models = SylavexClassLibrary.ImportDataFromUploadTxt(file, dto.GetType().GetTypeInfo()).OfType<SluiceSeepageDto>().ToList();
+                dto = models.FirstOrDefault();
+                if (dto == null) return null;
+                var model = ObjectMapper.Map<SluiceSeepageDto, SluiceSeepage>(dto);
+                dto  = ObjectMapper.Map<SluiceSeepage, SluiceSeepageDto>(model);
             }
-            return  model;
+            return  dto;
         }
         public  ActionResult<SluiceSeepageDto> Cal(SluiceSeepageDto dto)
         {
