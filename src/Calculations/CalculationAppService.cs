@@ -144,9 +144,6 @@ namespace Sylavex.EngineeringService.Calculations
         [Authorize("EngineeringService.Calculation.Create")]
         public async Task<PagedResultDto<CalculationDto>> PostList(List<CreateUpdateCalculationDto> input)
         {
-            var query = await _repository.GetQueryableAsync().ConfigureAwait(false);
-            var orgQuery = await _orgRepository.GetQueryableAsync().ConfigureAwait(false);
-
             List<CreateUpdateCalculationDto> dtos = new List<CreateUpdateCalculationDto>();
             foreach (var dto in input)
             {

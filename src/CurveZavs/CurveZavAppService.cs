@@ -80,15 +80,12 @@ namespace Sylavex.EngineeringService.CurveZavs
                 Sylavex.EngineeringService.CurveZavs.CurveZav item = ObjectMapper.Map<CurveZavDto, Sylavex.EngineeringService.CurveZavs.CurveZav>(input);
                 Sylavex.EngineeringService.CurveZavs.CurveZav saveitem = await _repository.InsertAsync(item, false).ConfigureAwait(false);
                 input.Id = saveitem.Id;
-                item = null;
-                saveitem = null;
             }
             else
             {
                 Sylavex.EngineeringService.CurveZavs.CurveZav item = await _repository.GetAsync(input.Id).ConfigureAwait(false);
                 ObjectMapper.Map<CurveZavDto, Sylavex.EngineeringService.CurveZavs.CurveZav>(input, item);
                 await _repository.UpdateAsync(item, false).ConfigureAwait(false);
-                item = null;
             }
             return input;
         }
@@ -128,7 +125,6 @@ namespace Sylavex.EngineeringService.CurveZavs
                         var ele = ObjectMapper.Map<CurveZavDto, CurveZav>(dto);
                         addItems.Add(ele);
                     }
-                    item = null;
                 }
                 if (delItems.Count() > 0) await _repository.DeleteManyAsync(delItems, true).ConfigureAwait(false);
                 if (addItems.Count() > 0) await _repository.InsertManyAsync(addItems, true).ConfigureAwait(false);

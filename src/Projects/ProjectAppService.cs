@@ -142,8 +142,8 @@ private static IQueryable<Project> FilterByInputFilter(IQueryable<Project> query
 {
     if (string.IsNullOrWhiteSpace(inputFilter)) return query;
 
-    var propertys = new string[] { "Id", "ProjectNumber", "ProjectName", "ProjectNameShort" };
-    var filter = LambdaExpressionBuilder.GetCommonFilterExpression<Project>(propertys, inputFilter);
+    var properties = new string[] { "Id", "ProjectNumber", "ProjectName", "ProjectNameShort" };
+    var filter = LambdaExpressionBuilder.GetCommonFilterExpression<Project>(properties, inputFilter);
     query = query.Where(filter);
 
     return query;
@@ -159,9 +159,6 @@ public class PutListDto
 [Authorize("EngineeringService.Project.Create")]
 public async Task<PagedResultDto<ProjectDto>> PostList(List<CreateUpdateProjectDto> input)
 {
-    var query = await _repository.GetQueryableAsync().ConfigureAwait(false);
-    var orgQuery = await _orgRepository.GetQueryableAsync().ConfigureAwait(false);
-
     var dtos = new List<CreateUpdateProjectDto>();
 
     foreach (var dto in input)

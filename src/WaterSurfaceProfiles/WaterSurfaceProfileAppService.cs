@@ -163,7 +163,6 @@ namespace Sylavex.EngineeringService.WaterSurfaceProfiles
         {
             if (flagSaveas || input.Id == Guid.Empty) await CheckCreatePolicyAsync();
             else await CheckUpdatePolicyAsync();
-            Guid saveasId = Guid.Empty;
 
             if (input.Calculation == null) input.Calculation = new CalculationDto();
             if (flagSaveas && input.CalculationID != null)
@@ -177,7 +176,7 @@ namespace Sylavex.EngineeringService.WaterSurfaceProfiles
             input.Calculation = await _commonAppService.SaveCalculation(input.Calculation);
             input.CalculationID = input.Calculation.Id;
 
-            #region  iRsdList
+            #region  RsdList
             if (input.RsdList != null && input.RsdList.Count > 0 && input.RsdList[0].CalculationID == Guid.Empty)
             {
                 if (flagSaveas || input.CalculationRiverSectionDesignID == Guid.Empty || input.CalculationRiverSectionDesignID == null)
