@@ -24,7 +24,6 @@ namespace Sylavex.EngineeringService.Calculations
     public class CalculationAppService : CrudAppService<Calculation, CalculationDto, Guid, GetInputDto, CreateUpdateCalculationDto, CreateUpdateCalculationDto>, ICalculationAppService
     {
         private readonly ICalculationRepository _repository;
-        private readonly IRepository<Sylavex.CommonService.Organizations.Organization, Guid> _orgRepository;
 
         private Sylavex.EngineeringService.Commons.CommonAppService _commonAppService;
         private readonly IRepository<Project> _projectRepository;
@@ -38,13 +37,11 @@ namespace Sylavex.EngineeringService.Calculations
 
         public CalculationAppService(
             Sylavex.EngineeringService.Commons.CommonAppService commonAppService,
-            IRepository<Sylavex.CommonService.Organizations.Organization, Guid> orgRepository,
             IRepository<Project> projectRepository,
             ICalculationRepository repository) : base(repository)
         {
             _repository = repository;
             _commonAppService = commonAppService;
-            _orgRepository = orgRepository;
             _projectRepository = projectRepository;
         }
 

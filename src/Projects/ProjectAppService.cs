@@ -24,18 +24,15 @@ protected override string UpdatePolicyName { get; set; } = "EngineeringService.P
 protected override string DeletePolicyName { get; set; } = "EngineeringService.Project.Delete";
 
 private readonly IProjectRepository _repository;
-private readonly IRepository<Organization, Guid> _orgRepository;
 private CommonAppService _commonAppService;
 private bool flagCascadeId = true;
 
 public ProjectAppService(
     CommonAppService commonAppService,
-    IRepository<Organization, Guid> orgRepository,
     IProjectRepository repository) : base(repository)
 {
     _repository = repository;
     _commonAppService = commonAppService;
-    _orgRepository = orgRepository;
 }
 
 public override async Task<ProjectDto> CreateAsync(CreateUpdateProjectDto input)
